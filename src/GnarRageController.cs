@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using RoR2;
+using RoR2.Skills;
 using UnityEngine;
 using UnityEngine.Networking;
 

@@ -40,7 +40,7 @@ namespace GnarSurvivor.States
         }
 
         protected void Blast(Vector3 pos, float radius, float coefficient, DamageTypeCombo type,
-                             float force, float upForce, float proc = 1f)
+                             float force, float upForce = 0f, float proc = 1f)
         {
             new BlastAttack()
             {
