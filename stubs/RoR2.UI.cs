@@ -8,19 +8,11 @@ using UnityEngine;
 
 namespace RoR2.UI
 {
-    public partial class LanguageTextMeshController : MonoBehaviour
-    {
-        [SerializeField] string _token;
-        public string token { get => _token; set => _token = value; }
-    }
-
+    public partial class LanguageTextMeshController : MonoBehaviour { public string token; }
     public partial class LoadoutPanelController : MonoBehaviour
     {
         public GameObject bodyPrefab;
-        public const float ButtonSize = 80f, SpacerWidth = 10f, RowHeight = 110f;
-
         void Awake() { if (transform is RectTransform rt) rt.sizeDelta = new Vector2(1000f, 600f); }
-
         static RectTransform Rect(string name, Transform parent, Vector2 anchor, Vector2 pivot, Vector2 size, Vector2 pos)
         {
             var t = (RectTransform)new GameObject(name, typeof(RectTransform)).transform;
@@ -28,7 +20,6 @@ namespace RoR2.UI
             t.anchorMin = t.anchorMax = anchor; t.pivot = pivot; t.sizeDelta = size; t.anchoredPosition = pos;
             return t;
         }
-
         [MethodImpl(MethodImplOptions.NoInlining)]
         public void Rebuild()
         {
@@ -37,26 +28,18 @@ namespace RoR2.UI
             int row = 0;
             var sl = bodyPrefab.GetComponent<SkillLocator>();
             if (sl)
-                foreach (var (slot, token) in new[] { (sl.primary, "LOADOUT_SKILL_PRIMARY"), (sl.secondary, "LOADOUT_SKILL_SECONDARY"), (sl.utility, "LOADOUT_SKILL_UTILITY"), (sl.special, "LOADOUT_SKILL_SPECIAL") })
-                    if (slot && slot._skillFamily) Row(row++, token, slot._skillFamily.variants.Length);
+                foreach (var (slot, token) in new[] { (sl.primary, "PRIMARY"), (sl.secondary, "SECONDARY"), (sl.utility, "UTILITY"), (sl.special, "SPECIAL") })
+                    if (slot && slot._skillFamily) Row(row++, "LOADOUT_SKILL_" + token, slot._skillFamily.variants.Length);
             var msc = bodyPrefab.GetComponentInChildren<ModelSkinController>(true);
             Row(row, "LOADOUT_SKIN", msc && msc.skins != null ? msc.skins.Length : 0);
         }
-
         void Row(int index, string token, int buttons)
         {
-            var row = Rect("Row", transform, new Vector2(0f, 1f), new Vector2(.5f, 1f), new Vector2(0f, RowHeight), new Vector2(0f, -RowHeight * index));
+            var row = Rect("Row", transform, new Vector2(0f, 1f), new Vector2(.5f, 1f), new Vector2(0f, 110f), new Vector2(0f, -110f * index));
             row.anchorMax = new Vector2(1f, 1f);
-            Rect("SlotLabel", row, new Vector2(0f, 1f), new Vector2(0f, 1f), new Vector2(200f, 20f), Vector2.zero)
-                .gameObject.AddComponent<LanguageTextMeshController>().token = token;
-            var box = Rect("ButtonContainer", row, new Vector2(.5f, .5f), new Vector2(.5f, .5f), new Vector2(960f, ButtonSize), new Vector2(0f, -10f));
-            float x = 0f;
-            for (int i = 0; i <= buttons; i++)
-            {
-                bool spacer = i == buttons;
-                var b = Rect(spacer ? "Spacer" : "Button" + i, box, new Vector2(0f, .5f), new Vector2(0f, .5f), new Vector2(spacer ? SpacerWidth : ButtonSize, ButtonSize), new Vector2(x, 0f));
-                x += b.sizeDelta.x;
-            }
+            Rect("SlotLabel", row, new Vector2(0f, 1f), new Vector2(0f, 1f), new Vector2(200f, 20f), Vector2.zero).gameObject.AddComponent<LanguageTextMeshController>().token = token;
+            var box = Rect("ButtonContainer", row, new Vector2(.5f, .5f), new Vector2(.5f, .5f), new Vector2(960f, 80f), new Vector2(0f, -10f));
+            for (int i = 0; i <= buttons; i++) Rect(i == buttons ? "Spacer" : "Button" + i, box, new Vector2(0f, .5f), new Vector2(0f, .5f), new Vector2(i == buttons ? 10f : 80f, 80f), new Vector2(80f * i, 0f));
         }
     }
 }
