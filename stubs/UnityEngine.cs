@@ -24,7 +24,6 @@ namespace UnityEngine
         public static bool operator ==(Object a, Object b) => Dead(a) ? Dead(b) : !Dead(b) && ReferenceEquals(a, b);
         public static bool operator !=(Object a, Object b) => !(a == b);
         public static implicit operator bool(Object o) => !Dead(o);
-        public override string ToString() => name + " (" + GetType().FullName + ")";
         public static void Destroy(Object obj) { if (!(obj is null)) Engine.pending.Add(obj); }
         public static void DestroyImmediate(Object obj) => Engine.Kill(obj);
         public static T Instantiate<T>(T original) where T : Object => (T)Engine.Copy(original, null, null);
@@ -98,11 +97,11 @@ namespace UnityEngine
         public Vector3 localPosition, localScale = Vector3.one;
         public Quaternion localRotation = Quaternion.identity;
         public Transform parent => _parent;
-        public Transform root => _parent is null ? this : _parent.root;
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
         public Transform Find(string n) => children.FirstOrDefault(c => c.name == n);
+        public bool IsChildOf(Transform p) { for (var t = this; !(t is null); t = t._parent) if (ReferenceEquals(t, p)) return true; return false; }
         public void SetParent(Transform p, bool worldPositionStays)
         {
             Vector3 wp = position, ws = lossyScale; Quaternion wr = rotation;
@@ -122,8 +121,6 @@ namespace UnityEngine
         public Quaternion rotation { get => _parent is null ? localRotation : _parent.rotation * localRotation; set => localRotation = _parent is null ? value : Quaternion.Inverse(_parent.rotation) * value; }
         public Vector3 lossyScale => _parent is null ? localScale : Vector3.Scale(_parent.lossyScale, localScale);
         public Vector3 forward => rotation * Vector3.forward;
-        public Vector3 right => rotation * Vector3.right;
-        public Vector3 up => rotation * Vector3.up;
         public Vector3 TransformPoint(Vector3 p) { var w = localRotation * Vector3.Scale(localScale, p) + localPosition; return _parent is null ? w : _parent.TransformPoint(w); }
         public Vector3 InverseTransformPoint(Vector3 p)
         {
