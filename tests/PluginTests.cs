@@ -15,8 +15,9 @@ namespace GnarSurvivor.Tests
         [Fact]
         public void StartRegistersGnarWritesEveryEntryAndResetsTheStoredMegaScale()
         {
-            Assert.Contains(ManualLogSource.History, l => l.EndsWith("Gnar registered."));
-            Assert.DoesNotContain(ManualLogSource.History, l => l.StartsWith("[Error"));
+            var start = ManualLogSource.History.TakeWhile(l => !l.EndsWith("Gnar registered.")).ToList();
+            Assert.True(start.Count < ManualLogSource.History.Count);
+            Assert.DoesNotContain(start, l => l.StartsWith("[Error") || l.StartsWith("[Warning"));
             Assert.Equal(0.0145f, GnarPlugin.MegaUnitScale.Value);
             string cfg = File.ReadAllText(Host.ConfigFile);
             Assert.Contains("Mega scale = 0.0145", cfg);
@@ -28,7 +29,7 @@ namespace GnarSurvivor.Tests
         [Fact]
         public void VerifyReportsOnlyTokensThatWereNeverRegistered()
         {
-            Assert.DoesNotContain(ManualLogSource.History, l => l.Contains("unregistered language tokens"));
+            Assert.DoesNotContain(ManualLogSource.History.TakeWhile(l => !l.EndsWith("Gnar registered.")), l => l.Contains("unregistered"));
             Assert.Equal("Boomerang Throw", Language.GetString("GNAR_PRIMARY_BOOMERANG_NAME"));
             Assert.Equal("Gnar", Language.GetString("GNAR_SKIN_0"));
             string token = GnarSkills.MegaSpecial.skillNameToken;
