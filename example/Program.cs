@@ -37,9 +37,11 @@ static class Program
             var a = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
             if (a.Length == 0) continue;
             if (a[0] == "quit") break;
-            try { Run(a, line); } catch (Exception e) { Console.WriteLine("  error: " + e.Message); }
+            try { Run(a, line); } catch (Exception e) { Console.WriteLine($"  error: {e.Message}\n{Usage}"); }
         }
     }
+
+    const string Usage = "  commands: press primary|secondary|utility|special, wait SECONDS, move X Z, aim X Y Z, enemy X Z [HEALTH], hurt AMOUNT, skin N, item NAME, loadout, set SECTION/KEY = VALUE, timescale X, status, quit";
 
     static float F(string s) => float.Parse(s, Inv);
     static string Name(CharacterBody b) => !b ? "?" : b == gnar ? "Gnar" : b.name;
@@ -67,7 +69,7 @@ static class Program
         switch (a[0])
         {
             case "press":
-                var slot = a[1] == "primary" ? slots.primary : a[1] == "secondary" ? slots.secondary : a[1] == "utility" ? slots.utility : slots.special;
+                var slot = new[] { slots.primary, slots.secondary, slots.utility, slots.special }[Array.IndexOf(new[] { "primary", "secondary", "utility", "special" }, a[1])];
                 var def = slot.skillDef;
                 bool ok = slot.ExecuteIfReady();
                 Engine.Step(0.02f);
@@ -89,6 +91,7 @@ static class Program
             case "enemy": Enemy(F(a[1]), F(a[2]), a.Length > 3 ? F(a[3]) : 0f); break;
             case "hurt":
                 var by = FirstEnemy();
+                if (!by) { Console.WriteLine("  no enemy left to hit Gnar"); break; }
                 gnar.healthComponent.TakeDamage(new DamageInfo { damage = F(a[1]), attacker = by ? by.gameObject : null, procCoefficient = 1f, position = gnar.transform.position });
                 Console.WriteLine($"  rage {gnar.GetBuffCount(GnarContent.RageBuff)}");
                 break;
@@ -99,10 +102,12 @@ static class Program
                 Console.WriteLine($"  skin {GnarModelController.Of(gnar).skinListIndex} of {msc.skins.Length}");
                 break;
             case "item":
-                gnar.inventory.GiveItem(ItemCatalog.FindItemIndex(a[1]), 1);
+                var item = ItemCatalog.FindItemIndex(a[1]);
+                if (item == ItemIndex.None) { Console.WriteLine("  no such item"); break; }
+                gnar.inventory.GiveItem(item, 1);
                 Engine.Step(0.02f);
                 var cm = gnar.modelLocator.modelTransform.GetComponent<CharacterModel>();
-                foreach (var d in cm.parentedPrefabDisplays) Console.WriteLine($"  {a[1]} shown on {d.instance.transform.parent.name} under {d.instance.transform.parent.parent.name}");
+                foreach (var d in cm.parentedPrefabDisplays.Where(d => d.itemIndex == item)) Console.WriteLine($"  {a[1]} shown on {d.instance.transform.parent.name} under {d.instance.transform.parent.parent.name}");
                 break;
             case "loadout": Loadout(); break;
             case "set":
@@ -114,7 +119,7 @@ static class Program
                 break;
             case "timescale": Time.timeScale = F(a[1]); Engine.Step(0.02f); Console.WriteLine("  time scale " + Time.timeScale); break;
             case "status": Status(); break;
-            default: Console.WriteLine("  commands: press primary|secondary|utility|special, wait SECONDS, move X Z, aim X Y Z, enemy X Z [HEALTH], hurt AMOUNT, skin N, item NAME, loadout, set SECTION/KEY = VALUE, timescale X, status, quit"); break;
+            default: Console.WriteLine(Usage); break;
         }
     }
 

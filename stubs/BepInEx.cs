@@ -62,7 +62,6 @@ namespace BepInEx.Logging
         void Log(string level, object data) { var l = $"[{level,-7}:{source}] {data}"; lock (History) { History.Add(l); Console.WriteLine(l); } }
         public void LogError(object data) => Log("Error", data);
         public void LogWarning(object data) => Log("Warning", data);
-        public void LogMessage(object data) => Log("Message", data);
         public void LogInfo(object data) => Log("Info", data);
         public void LogDebug(object data) => Log("Debug", data);
     }
@@ -118,7 +117,6 @@ namespace BepInEx.Configuration
         readonly BepInPlugin owner; readonly string path; internal bool quiet;
         public ConfigFile(string configPath, bool saveOnInit, BepInPlugin ownerMetadata = null)
         { path = Path.GetFullPath(configPath); owner = ownerMetadata; if (File.Exists(path)) Reload(); else if (saveOnInit) Save(); }
-        public ICollection<ConfigDefinition> Keys => entries.Keys;
         public ConfigEntryBase this[string section, string key] => entries[new ConfigDefinition(section, key)];
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description) => Bind(section, key, defaultValue, new ConfigDescription(description));
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription = null)

@@ -149,9 +149,6 @@ public partial class CameraTargetParams : MonoBehaviour
     public Transform cameraPivotTransform; public CharacterCameraParams cameraParams;
     readonly List<Entry> overrides = new();
     public int overrideCount => overrides.Count;
-    public IReadOnlyList<CameraParamsOverrideRequest> currentOverrides => overrides.Select(e => e.request).ToList();
-    public CharacterCameraParamsData currentCameraParamsData => overrides.Count > 0
-        ? overrides.OrderBy(e => e.request.priority).Last().request.cameraParamsData : cameraParams ? cameraParams.data : CharacterCameraParamsData.basic;
     public CameraParamsOverrideHandle AddParamsOverride(CameraParamsOverrideRequest request, float transitionDuration = 0.2f)
     { var e = new Entry { request = request }; overrides.Add(e); return new() { target = e }; }
     public CameraParamsOverrideHandle RemoveParamsOverride(CameraParamsOverrideHandle handle, float transitionDuration = 0.2f) { overrides.Remove(handle.target as Entry); return default; }
@@ -187,7 +184,6 @@ public partial class GenericSkill : MonoBehaviour
     float interval => skillDef ? skillDef.baseRechargeInterval : 0f;
     float rate { get { var d = skillDef; var b = characterBody; return d && d.attackSpeedBuffsRestockSpeed && b ? Mathf.Max(0.01f, b.attackSpeed) : 1f; } }
     public float cooldownRemaining => _stock >= maxStock ? 0f : Mathf.Max(0f, interval - rechargeStopwatch) / rate;
-    public bool IsReady() => skillDef && skillDef.IsReady(this);
     // Starts the def's state on the machine it names (if that machine's state allows the interrupt) and spends stock.
     public bool ExecuteIfReady()
     {

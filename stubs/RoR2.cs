@@ -87,7 +87,6 @@ public partial class CharacterBody : MonoBehaviour
     public Inventory inventory => GetComponent<Inventory>();
     public ModelLocator modelLocator => GetComponent<ModelLocator>();
     public SkillLocator skillLocator => GetComponent<SkillLocator>();
-    public CharacterMotor characterMotor => GetComponent<CharacterMotor>();
     public InputBankTest inputBank => GetComponent<InputBankTest>();
     public Vector3 corePosition { get { var m = modelLocator ? modelLocator.modelTransform : null; var g = m ? m.GetComponent<HurtBoxGroup>() : null; return g && g.mainHurtBox ? g.mainHurtBox.transform.position : transform.position; } }
     readonly Dictionary<BuffIndex, int> buffs = new();
@@ -95,7 +94,6 @@ public partial class CharacterBody : MonoBehaviour
     public IEnumerable<BuffIndex> activeBuffsList => buffs.Where(kv => kv.Value > 0).Select(kv => kv.Key).ToList();
     public int GetBuffCount(BuffIndex i) => buffs.TryGetValue(i, out var n) ? n : 0;
     public int GetBuffCount(BuffDef def) => def ? GetBuffCount(def.buffIndex) : 0;
-    public bool HasBuff(BuffIndex i) => GetBuffCount(i) > 0;
     public bool HasBuff(BuffDef def) => GetBuffCount(def) > 0;
     public void SetBuffCount(BuffIndex i, int count)
     {
@@ -259,7 +257,6 @@ public partial class Language
 {
     internal static readonly Dictionary<string, string> tokens = new();
     public static string GetString(string token) => token != null && tokens.TryGetValue(token, out var s) ? s : token;
-    public static bool TokenIsRegistered(string token) => token != null && tokens.ContainsKey(token);
 }
 
 public partial class EffectData { public Vector3 origin; public Quaternion rotation = Quaternion.identity; public float scale = 1f; }

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine (math): Vector2, Vector3, Quaternion (rotation and slerp handed to System.Numerics; Euler
-// angles in Unity's Z-X-Y order, degrees, left-handed axes), Color, Color32, Mathf, Random (seeded 0, InitState), Ray, Rect,
+// angles in Unity's Z-X-Y order, degrees, left-handed axes), Color, Mathf, Random (seeded 0), Ray, Rect,
 // Bounds, LayerMask.
 using System;
 using System.Globalization;
@@ -90,10 +90,9 @@ namespace UnityEngine
         public Color(float r, float g, float b) { this.r = r; this.g = g; this.b = b; a = 1f; }
         public static Color white => new Color(1f, 1f, 1f);
     }
-    [Serializable] public partial struct Color32 { public byte r, g, b, a; }
     public static partial class Mathf
     {
-        public const float Deg2Rad = (float)Math.PI / 180f, Rad2Deg = 180f / (float)Math.PI, Infinity = float.PositiveInfinity;
+        public const float Deg2Rad = (float)Math.PI / 180f, Rad2Deg = 180f / (float)Math.PI;
         public static float Clamp(float v, float min, float max) => v < min ? min : v > max ? max : v;
         public static int Clamp(int v, int min, int max) => v < min ? min : v > max ? max : v;
         public static float Clamp01(float v) => Clamp(v, 0f, 1f);
@@ -112,7 +111,6 @@ namespace UnityEngine
     public static partial class Random
     {
         static System.Random rng = new System.Random(0);
-        public static void InitState(int seed) => rng = new System.Random(seed);
         public static float value => (float)rng.NextDouble();
         public static float Range(float min, float max) => min + (max - min) * value;
         public static int Range(int min, int max) => max > min ? rng.Next(min, max) : min;

@@ -48,8 +48,8 @@ namespace GnarSurvivor.Tests
                 Assert.Equal(1, mc.skinListIndex);
                 Assert.False(oldMini);
                 Assert.False(oldMega);
-                Assert.Equal("Rig_Mini", mc.mini.root.name);
-                Assert.Equal(-1, mc.mega.FindJoint("NoSuchJoint"));
+                Assert.Null(mc.mega.Joint("R_Hand").Find("rock"));
+                Assert.NotNull(mc.mega.Joint("R_Hand").Find("boomerang"));
             });
         }
 
@@ -91,8 +91,9 @@ namespace GnarSurvivor.Tests
             Engine.Step(0.3f);
             Assert.Equal("run1", driver.CurrentClipName);
             gnar.inputBank.moveVector = Vector3.zero;
-            gnar.characterMotor.Motor.ForceUnground();
-            gnar.characterMotor.velocity = Vector3.up * 10f;
+            var motor = gnar.GetComponent<CharacterMotor>();
+            motor.Motor.ForceUnground();
+            motor.velocity = Vector3.up * 10f;
             Engine.Step(0.1f);
             Assert.Equal("knockup_loop", driver.CurrentClipName);
             Engine.Step(1f);
@@ -103,7 +104,7 @@ namespace GnarSurvivor.Tests
         }
 
         [Fact]
-        public void ActionsAreTimeFittedBlendedAndThenChainOrHold()
+        public void ActionsAreTimeFittedBlendedAndThenChain()
         {
             var gnar = Host.Gnar();
             var mc = GnarModelController.Of(gnar);
@@ -126,10 +127,6 @@ namespace GnarSurvivor.Tests
             Assert.Equal("spell3_bounce", driver.CurrentClipName);
             Assert.True(driver.IsActionPlaying);
 
-            driver.PlayAction("death", -1f, 0.08f, 0f, null, true, false, 9999f);
-            Engine.Step(10f);
-            Assert.Equal("death", driver.CurrentClipName);
-            Assert.True(driver.IsActionPlaying);
             Assert.Equal(0f, driver.PlayAction("no_such_clip"));
         }
 

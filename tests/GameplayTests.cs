@@ -152,7 +152,7 @@ namespace GnarSurvivor.Tests
             gnar.skillLocator.utility.ExecuteIfReady();
             Engine.Step(2.5f);
             Assert.Equal(new[] { 10.8f }, Dealt(beside));
-            Assert.True(gnar.characterMotor.isGrounded);
+            Assert.True(gnar.GetComponent<CharacterMotor>().isGrounded);
         }
 
         [Fact]
