@@ -18,6 +18,7 @@ static class Program
 {
     static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
     static CharacterBody gnar;
+    static SurvivorDef survivor;
     static BaseUnityPlugin plugin;
     static int enemies;
 
@@ -25,7 +26,7 @@ static class Program
     {
         Paths.ConfigPath = Path.Combine(Directory.GetCurrentDirectory(), "config");
         plugin = Chainloader.LoadPlugin(Path.Combine(AppContext.BaseDirectory, "GnarSurvivor.dll"));
-        var survivor = SurvivorCatalog.allSurvivorDefs.First(s => s.cachedName == "Gnar");
+        survivor = SurvivorCatalog.allSurvivorDefs.First(s => s.cachedName == "Gnar");
         gnar = Spawn(survivor.bodyPrefab, Vector3.zero, TeamIndex.Player);
         Enemy(0f, 12f, 0f);
         GlobalEventManager.onServerDamageDealt += r => Console.WriteLine($"  {Name(r.attackerBody)} hit {Name(r.victimBody)} for {r.damageDealt:0.#} ({r.victimBody.healthComponent.health:0.#}/{r.victimBody.maxHealth:0.#})");
@@ -140,7 +141,6 @@ static class Program
 
     static void Loadout()
     {
-        var survivor = SurvivorCatalog.allSurvivorDefs.First(s => s.cachedName == "Gnar");
         var display = Object.Instantiate(survivor.displayPrefab);
         Engine.Step(0.02f);
         var mc = display.GetComponent<GnarModelController>();

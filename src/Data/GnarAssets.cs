@@ -136,10 +136,15 @@ namespace GnarSurvivor.Data
                 verts[i] = new Vector3(src.vertices[i * 3], src.vertices[i * 3 + 1], src.vertices[i * 3 + 2]) * scale;
                 if (hasUv) uv[i] = new Vector2(src.uv[i * 2], src.uv[i * 2 + 1]);
             }
-            var mesh = new Mesh { name = src.name };
+            return NewMesh(src.name, verts, uv, src.triangles);
+        }
+
+        private static Mesh NewMesh(string name, Vector3[] verts, Vector2[] uv, int[] triangles)
+        {
+            var mesh = new Mesh { name = name };
             mesh.vertices = verts;
             mesh.uv = uv;
-            mesh.triangles = src.triangles;
+            mesh.triangles = triangles;
             mesh.RecalculateNormals();
             mesh.RecalculateBounds();
             return mesh;
@@ -173,13 +178,7 @@ namespace GnarSurvivor.Data
                 verts[i] = d * (size * (0.8f + 0.3f * h));
                 uv[i] = new Vector2(d.x * 0.5f + 0.5f, d.y * 0.5f + 0.5f);
             }
-            var mesh = new Mesh { name = "GnarRock" };
-            mesh.vertices = verts;
-            mesh.uv = uv;
-            mesh.triangles = tris;
-            mesh.RecalculateNormals();
-            mesh.RecalculateBounds();
-            return mesh;
+            return NewMesh("GnarRock", verts, uv, tris);
         }
     }
 
