@@ -40,6 +40,8 @@ static class Program
             if (a[0] == "quit") break;
             try { Run(a, line); } catch (Exception e) { Console.WriteLine($"  error: {e.Message}\n{Usage}"); }
         }
+        // The game closing destroys the plug-in's object; its OnDestroy stops the sound.
+        Object.DestroyImmediate(plugin.gameObject);
     }
 
     const string Usage = "  commands: press primary|secondary|utility|special, wait SECONDS, move X Z, aim X Y Z, enemy X Z [HEALTH], hurt AMOUNT, skin N, item NAME, loadout, set SECTION/KEY = VALUE, timescale X, status, quit";
@@ -70,6 +72,8 @@ static class Program
         switch (a[0])
         {
             case "press":
+                // A dead Gnar's skill input stops with him.
+                if (!gnar.healthComponent.alive) { Console.WriteLine("  Gnar is dead"); break; }
                 var slot = new[] { slots.primary, slots.secondary, slots.utility, slots.special }[Array.IndexOf(new[] { "primary", "secondary", "utility", "special" }, a[1])];
                 var def = slot.skillDef;
                 bool ok = slot.ExecuteIfReady();

@@ -14,7 +14,7 @@ namespace GnarSurvivor.Audio
 
         sealed class Wav
         {
-            public int Channels, Rate, Bits;
+            public int Channels, Rate;
             public byte[] Pcm;
         }
 
@@ -22,10 +22,9 @@ namespace GnarSurvivor.Audio
         // Game time of each event's last play, for the per-event cooldown.
         static readonly Dictionary<string, float> lastPlayed = new Dictionary<string, float>();
 
-        // Indexes <pluginDir>/assets/audio/<event>.wav; files that are not PCM WAV are skipped.
+        // Indexes <pluginDir>/assets/audio/<event>.wav; files that are not 16-bit PCM WAV are skipped.
         public static void Init(string pluginDir, Action<string> log)
         {
-            sounds.Clear();
             string dir = Path.Combine(pluginDir, "assets", "audio");
             if (Directory.Exists(dir))
             {
@@ -35,7 +34,7 @@ namespace GnarSurvivor.Audio
                     if (wav != null) sounds[Path.GetFileNameWithoutExtension(file)] = wav;
                 }
             }
-            log?.Invoke("GnarAudio: " + sounds.Count + " sounds found in " + dir);
+            log?.Invoke("[audio] " + sounds.Count + " sounds found in " + dir);
         }
 
         public static void Shutdown()
@@ -56,10 +55,10 @@ namespace GnarSurvivor.Audio
             // With a cooldown, the event is skipped until that many seconds have passed since it last played.
             if (cooldown > 0f && lastPlayed.TryGetValue(evt, out float last) && Time.time - last < cooldown) return;
             lastPlayed[evt] = Time.time;
-            OsAudio.Play(wav.Channels, wav.Rate, wav.Bits, wav.Pcm, voice ? VoiceVolume : EffectVolume, pitch);
+            OsAudio.Play(wav.Channels, wav.Rate, wav.Pcm, voice ? VoiceVolume : EffectVolume, pitch);
         }
 
-        // RIFF/WAVE: walks the chunks for "fmt " (PCM format 1) and "data"; null if either is missing.
+        // RIFF/WAVE: walks the chunks for "fmt " (PCM format 1, 16 bits) and "data"; null if either is missing.
         static Wav Read(byte[] b)
         {
             if (b.Length < 12 || BitConverter.ToUInt32(b, 0) != 0x46464952 || BitConverter.ToUInt32(b, 8) != 0x45564157) return null;
@@ -68,8 +67,8 @@ namespace GnarSurvivor.Audio
             {
                 string id = System.Text.Encoding.ASCII.GetString(b, p, 4);
                 int size = Math.Min(BitConverter.ToInt32(b, p + 4), b.Length - p - 8);
-                if (id == "fmt " && BitConverter.ToInt16(b, p + 8) == 1)
-                    wav = new Wav { Channels = BitConverter.ToInt16(b, p + 10), Rate = BitConverter.ToInt32(b, p + 12), Bits = BitConverter.ToInt16(b, p + 22) };
+                if (id == "fmt " && BitConverter.ToInt16(b, p + 8) == 1 && BitConverter.ToInt16(b, p + 22) == 16)
+                    wav = new Wav { Channels = BitConverter.ToInt16(b, p + 10), Rate = BitConverter.ToInt32(b, p + 12) };
                 else if (id == "data" && wav != null)
                 {
                     wav.Pcm = new byte[size];

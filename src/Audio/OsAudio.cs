@@ -26,8 +26,6 @@ namespace GnarSurvivor.Audio
         }
 
         [DllImport("winmm")] static extern uint waveOutOpen(out IntPtr hwo, uint device, ref WaveFormatEx format, IntPtr callback, IntPtr instance, uint flags);
-        [DllImport("winmm")] static extern uint waveOutSetVolume(IntPtr hwo, uint volume);
-        [DllImport("winmm")] static extern uint waveOutSetPlaybackRate(IntPtr hwo, uint rate);
         [DllImport("winmm")] static extern uint waveOutPrepareHeader(IntPtr hwo, IntPtr hdr, uint size);
         [DllImport("winmm")] static extern uint waveOutWrite(IntPtr hwo, IntPtr hdr, uint size);
         [DllImport("winmm")] static extern uint waveOutPause(IntPtr hwo);
@@ -65,22 +63,22 @@ namespace GnarSurvivor.Audio
             }
         }
 
-        // Volume 0..1 goes to both channels (low word left, high word right); pitch becomes the
-        // playback rate in 16.16 fixed point, set only when it is not 1.
-        public static void Play(int channels, int rate, int bits, byte[] pcm, float volume, float pitch)
+        // PCM16 only. Volume 0..1 scales the samples as they are copied, so each sound has its own
+        // level without touching the device's (on Windows that is the whole game's). Pitch opens the
+        // stream at rate x pitch samples per second: pitch and speed change together.
+        public static void Play(int channels, int rate, byte[] pcm, float volume, float pitch)
         {
             Sweep();
-            var format = new WaveFormatEx { wFormatTag = 1, nChannels = (ushort)channels, nSamplesPerSec = (uint)rate, wBitsPerSample = (ushort)bits };
-            format.nBlockAlign = (ushort)(channels * bits / 8);
-            format.nAvgBytesPerSec = (uint)(rate * format.nBlockAlign);
+            var format = new WaveFormatEx { wFormatTag = 1, nChannels = (ushort)channels, nSamplesPerSec = (uint)Math.Round(rate * pitch), wBitsPerSample = 16 };
+            format.nBlockAlign = (ushort)(channels * 2);
+            format.nAvgBytesPerSec = format.nSamplesPerSec * format.nBlockAlign;
             if (waveOutOpen(out IntPtr handle, WaveMapper, ref format, IntPtr.Zero, IntPtr.Zero, 0) != 0) return;
-            uint level = (uint)Math.Round(Math.Max(0f, Math.Min(1f, volume)) * 0xFFFF);
-            waveOutSetVolume(handle, level | level << 16);
-            if (pitch != 1f) waveOutSetPlaybackRate(handle, (uint)Math.Round(pitch * 65536.0));
             // A sound started while paused waits for the resume like the others.
             if (paused) waveOutPause(handle);
             IntPtr block = Marshal.AllocHGlobal(HdrSize + pcm.Length);
-            Marshal.Copy(pcm, 0, block + HdrSize, pcm.Length);
+            float level = Math.Max(0f, Math.Min(1f, volume));
+            for (int i = 0; i + 1 < pcm.Length; i += 2)
+                Marshal.WriteInt16(block, HdrSize + i, (short)Math.Round(BitConverter.ToInt16(pcm, i) * level));
             Marshal.StructureToPtr(new WaveHdr { lpData = block + HdrSize, dwBufferLength = (uint)pcm.Length }, block, false);
             var stream = new Stream { Handle = handle, Block = block };
             if (waveOutPrepareHeader(handle, block, (uint)HdrSize) == 0 && waveOutWrite(handle, block, (uint)HdrSize) == 0) streams.Add(stream);

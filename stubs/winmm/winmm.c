@@ -1,8 +1,9 @@
 // Stand-in for the Windows audio device, winmm's waveOut functions: no sound is made; each stream
-// plays its buffers against a monotonic clock (stream rate times playback rate, paused time not
-// counted) and marks them WHDR_DONE when played. A background thread updates open streams every
-// 10 ms so the flag changes without a call. If WINMM_LOG_DIR is set (read at each open), each
-// stream records its calls, one line each, into <dir>/stream-<pid>-<n>.log.
+// plays its buffers against a monotonic clock (at the stream's rate, paused time not counted) and
+// marks them WHDR_DONE when played. A background thread updates open streams every 10 ms so the
+// flag changes without a call. If WINMM_LOG_DIR is set (read at each open), each stream records its
+// calls, one line each, into <dir>/stream-<pid>-<n>.log; a write of 16-bit samples logs its byte
+// count and its peak absolute sample.
 #include <pthread.h>
 #include <stdarg.h>
 #include <stdint.h>
@@ -23,7 +24,7 @@ enum { WHDR_DONE = 1, WHDR_PREPARED = 2, WHDR_INQUEUE = 0x10 };
 enum { MMSYSERR_NOERROR = 0, MMSYSERR_INVALHANDLE = 5, MMSYSERR_INVALPARAM = 11, WAVERR_BADFORMAT = 32, WAVERR_STILLPLAYING = 33, WAVERR_UNPREPARED = 34 };
 
 // played counts sample frames of the head buffer; queue is the list of written buffers (lpNext).
-typedef struct Stream { struct Stream *next; FILE *log; double rate, played, last; DWORD block, speed; int paused; WAVEHDR *queue; } Stream, *HWAVEOUT;
+typedef struct Stream { struct Stream *next; FILE *log; double rate, played, last; DWORD block, bits; int paused; WAVEHDR *queue; } Stream, *HWAVEOUT;
 
 static pthread_mutex_t mu = PTHREAD_MUTEX_INITIALIZER;
 static pthread_once_t once = PTHREAD_ONCE_INIT;
@@ -45,7 +46,7 @@ static void finish(WAVEHDR *h) { h->dwFlags = (h->dwFlags | WHDR_DONE) & ~WHDR_I
 static void advance(Stream *s)
 {
     double t = now();
-    if (!s->paused) s->played += (t - s->last) * s->rate * s->speed / 65536.0;
+    if (!s->paused) s->played += (t - s->last) * s->rate;
     s->last = t;
     while (s->queue && s->played >= s->queue->dwBufferLength / s->block)
     {
@@ -85,7 +86,7 @@ MMRESULT waveOutOpen(HWAVEOUT *phwo, UINT device, const WAVEFORMATEX *f, uintptr
     if (f->wFormatTag != 1 || !f->nBlockAlign || !f->nSamplesPerSec) return WAVERR_BADFORMAT;
     pthread_once(&once, start);
     Stream *s = calloc(1, sizeof *s);
-    s->rate = f->nSamplesPerSec; s->block = f->nBlockAlign; s->speed = 0x10000; s->last = now();
+    s->rate = f->nSamplesPerSec; s->block = f->nBlockAlign; s->bits = f->wBitsPerSample; s->last = now();
     const char *dir = getenv("WINMM_LOG_DIR");
     pthread_mutex_lock(&mu);
     int n = ++opened;
@@ -98,23 +99,6 @@ MMRESULT waveOutOpen(HWAVEOUT *phwo, UINT device, const WAVEFORMATEX *f, uintptr
     }
     s->next = streams; streams = s; *phwo = s;
     say(s, "open rate=%u channels=%u bits=%u", f->nSamplesPerSec, f->nChannels, f->wBitsPerSample);
-    return leave(MMSYSERR_NOERROR);
-}
-
-MMRESULT waveOutSetVolume(HWAVEOUT h, DWORD volume)
-{
-    Stream *s = enter(h); if (!s) return leave(MMSYSERR_INVALHANDLE);
-    say(s, "volume 0x%08X", volume);
-    return leave(MMSYSERR_NOERROR);
-}
-
-// 16.16 fixed point; 0x10000 is normal speed.
-MMRESULT waveOutSetPlaybackRate(HWAVEOUT h, DWORD rate)
-{
-    Stream *s = enter(h); if (!s) return leave(MMSYSERR_INVALHANDLE);
-    if (!rate) return leave(MMSYSERR_INVALPARAM);
-    s->speed = rate;
-    say(s, "rate 0x%08X", rate);
     return leave(MMSYSERR_NOERROR);
 }
 
@@ -144,7 +128,13 @@ MMRESULT waveOutWrite(HWAVEOUT h, WAVEHDR *p, UINT size)
     WAVEHDR **tail = &s->queue;
     while (*tail) tail = &(*tail)->lpNext;
     *tail = p;
-    say(s, "write %u", p->dwBufferLength);
+    int peak = 0;
+    for (DWORD i = 0; s->bits == 16 && i + 1 < p->dwBufferLength; i += 2)
+    {
+        int v = abs(*(int16_t *)(p->lpData + i));
+        if (v > peak) peak = v;
+    }
+    say(s, "write %u peak %d", p->dwBufferLength, peak);
     advance(s);
     return leave(MMSYSERR_NOERROR);
 }
