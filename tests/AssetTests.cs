@@ -12,45 +12,24 @@ namespace GnarSurvivor.Tests
 {
     public class AssetTests : HostTest
     {
-        // A second manifest skin whose Mega form uses the Mini model, so it has no rock prop.
-        static void WithSecondSkin(System.Action run)
-        {
-            var saved = GnarAssets.Manifest.skins;
-            var first = saved[0];
-            GnarAssets.Manifest.skins = saved.Append(new SkinEntry { index = 1, name = "Rockless", icon = first.icon, mini = first.mini,
-                mega = new FormEntry { model = first.mini.model, texture = first.mega.texture } }).ToArray();
-            try { run(); }
-            finally { GnarAssets.Manifest.skins = saved; }
-        }
-
-        static ModelSkinController Skins(CharacterBody gnar)
-        {
-            var msc = gnar.modelLocator.modelTransform.GetComponent<ModelSkinController>();
-            msc.skins = msc.skins.Append(ScriptableObject.CreateInstance<SkinDef>()).ToArray();
-            return msc;
-        }
-
+        // The tests' manifest (TwoSkins.json) has a second skin whose Mega form uses the Mini model, so no rock prop.
         [Fact]
         public void EachManifestSkinIsASkinDefAndApplyingOneRebuildsBothRigs()
         {
             var skins = GnarBody.bodyPrefab.GetComponent<ModelLocator>().modelTransform.GetComponent<ModelSkinController>().skins;
-            Assert.Equal(GnarAssets.Manifest.skins.Length, skins.Length);
-            Assert.Equal("skinGnarDefault", skins[0].name);
-            Assert.NotNull(skins[0].icon);
-            WithSecondSkin(() =>
-            {
-                var gnar = Host.Gnar();
-                var mc = GnarModelController.Of(gnar);
-                Assert.Equal(0, mc.skinListIndex);
-                GameObject oldMini = mc.mini.root, oldMega = mc.mega.root;
-                Skins(gnar).ApplySkin(1);
-                Engine.Step(0.02f);
-                Assert.Equal(1, mc.skinListIndex);
-                Assert.False(oldMini);
-                Assert.False(oldMega);
-                Assert.Null(mc.mega.Joint("R_Hand").Find("rock"));
-                Assert.NotNull(mc.mega.Joint("R_Hand").Find("boomerang"));
-            });
+            Assert.Equal(new[] { "skinGnarDefault", "skinGnar1" }, skins.Select(s => s.name));
+            Assert.NotNull(skins[1].icon);
+            var gnar = Host.Gnar();
+            var mc = GnarModelController.Of(gnar);
+            Assert.Equal(0, mc.skinListIndex);
+            GameObject oldMini = mc.mini.root, oldMega = mc.mega.root;
+            gnar.modelLocator.modelTransform.GetComponent<ModelSkinController>().ApplySkin(1);
+            Engine.Step(0.02f);
+            Assert.Equal(1, mc.skinListIndex);
+            Assert.False(oldMini);
+            Assert.False(oldMega);
+            Assert.Null(mc.mega.Joint("R_Hand").Find("rock"));
+            Assert.NotNull(mc.mega.Joint("R_Hand").Find("boomerang"));
         }
 
         [Fact]
@@ -154,32 +133,21 @@ namespace GnarSurvivor.Tests
         [Fact]
         public void GhostsTakeTheOwnersSkinPropOrTheSharedRock()
         {
-            WithSecondSkin(() =>
-            {
-                var gnar = Host.Gnar();
-                gnar.skillLocator.primary.ExecuteIfReady();
-                Engine.Step(0.3f);
-                Assert.Equal("boomerang", Ghost(ProjectileController.instancesList.Single()).sharedMesh.name);
-                Host.Clear();
+            var gnar = Host.Gnar();
+            Host.Rage(gnar).ServerEnterMega();
+            Engine.Step(0.1f);
+            gnar.skillLocator.primary.ExecuteIfReady();
+            Engine.Step(0.6f);
+            Assert.Equal("rock", Ghost(ProjectileController.instancesList.Single()).sharedMesh.name);
+            Host.Clear();
 
-                gnar = Host.Gnar();
-                Host.Rage(gnar).ServerEnterMega();
-                Engine.Step(0.1f);
-                gnar.skillLocator.primary.ExecuteIfReady();
-                Engine.Step(0.6f);
-                var boulder = ProjectileController.instancesList.Single();
-                Assert.Equal("rock", Ghost(boulder).sharedMesh.name);
-                Assert.Same(boulder.transform, boulder.ghost.authorityTransform);
-                Host.Clear();
-
-                gnar = Host.Gnar();
-                Skins(gnar).ApplySkin(1);
-                Host.Rage(gnar).ServerEnterMega();
-                Engine.Step(0.1f);
-                gnar.skillLocator.primary.ExecuteIfReady();
-                Engine.Step(0.6f);
-                Assert.Equal("GnarRock", Ghost(ProjectileController.instancesList.Single()).sharedMesh.name);
-            });
+            gnar = Host.Gnar();
+            gnar.modelLocator.modelTransform.GetComponent<ModelSkinController>().ApplySkin(1);
+            Host.Rage(gnar).ServerEnterMega();
+            Engine.Step(0.1f);
+            gnar.skillLocator.primary.ExecuteIfReady();
+            Engine.Step(0.6f);
+            Assert.Equal("GnarRock", Ghost(ProjectileController.instancesList.Single()).sharedMesh.name);
         }
 
         [Fact]

@@ -14,8 +14,8 @@ using Object = UnityEngine.Object;
 
 namespace GnarSurvivor.Tests
 {
-    // The host's part, as example/ does it: one plug-in loaded through the chainloader for the whole run.
-    // The stored config starts with a Mega scale the plug-in must reset.
+    // The host's part, as example/ does it: one plug-in loaded through the chainloader for the whole run,
+    // with a manifest of two skins (TwoSkins.json). The stored config starts with a Mega scale the plug-in must reset.
     public static class Host
     {
         [DllImport("libc")] static extern int setenv(string name, string value, int overwrite);
@@ -29,7 +29,8 @@ namespace GnarSurvivor.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(ConfigFile));
             File.WriteAllText(ConfigFile, "[Visuals]\nMega scale = 0.0234\n");
             Paths.ConfigPath = Path.GetDirectoryName(ConfigFile);
-            AudioLog(); 
+            File.Copy(Path.Combine(AppContext.BaseDirectory, "TwoSkins.json"), Path.Combine(AppContext.BaseDirectory, "assets", "manifest.json"), true);
+            AudioLog();
             Plugin = Chainloader.LoadPlugin(typeof(GnarPlugin).Assembly.Location);
             Engine.Step(0.02f);
         }

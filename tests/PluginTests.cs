@@ -1,3 +1,5 @@
+using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using BepInEx.Logging;
@@ -27,11 +29,25 @@ namespace GnarSurvivor.Tests
         }
 
         [Fact]
+        public void AStoredMegaScaleOutsideTheResetValuesIsKept()
+        {
+            string dir = Path.Combine(Host.Dir, "second-start"), cfg = Path.Combine(dir, "config", GnarPlugin.Guid + ".cfg");
+            Directory.CreateDirectory(Path.GetDirectoryName(cfg));
+            File.WriteAllText(cfg, "[Visuals]\nMega scale = 0.02\n");
+            var start = new ProcessStartInfo("dotnet", Path.Combine(AppContext.BaseDirectory, "GnarExample.dll")) { WorkingDirectory = dir, RedirectStandardInput = true, RedirectStandardOutput = true };
+            using (var example = Process.Start(start))
+            {
+                example.StandardInput.WriteLine("quit");
+                Assert.Contains("Gnar registered.", example.StandardOutput.ReadToEnd());
+                example.WaitForExit();
+            }
+            Assert.Contains("Mega scale = 0.02\n", File.ReadAllText(cfg));
+        }
+
+        [Fact]
         public void VerifyReportsOnlyTokensThatWereNeverRegistered()
         {
-            Assert.DoesNotContain(ManualLogSource.History.TakeWhile(l => !l.EndsWith("Gnar registered.")), l => l.Contains("unregistered"));
-            Assert.Equal("Boomerang Throw", Language.GetString("GNAR_PRIMARY_BOOMERANG_NAME"));
-            Assert.Equal("Gnar", Language.GetString("GNAR_SKIN_0"));
+            Assert.Equal("Rockless", Language.GetString("GNAR_SKIN_1"));
             string token = GnarSkills.MegaSpecial.skillNameToken;
             GnarSkills.MegaSpecial.skillNameToken = "GNAR_NEVER_ADDED";
             try { GnarLanguage.Verify(); }

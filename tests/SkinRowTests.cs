@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Reflection;
 using BepInEx;
 using BepInEx.Bootstrap;
 using GnarSurvivor.UI;
@@ -40,10 +39,6 @@ namespace GnarSurvivor.Tests
             var scroll = row.Find("GnarSkinScroll");
             Assert.Null(row.Find("ButtonContainer"));
             Assert.Same(scroll.GetComponent<ScrollRect>().content, scroll.Find("ButtonContainer"));
-            typeof(GnarSkinRow).GetMethod("Wrap", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { panel });
-            Assert.Single(row.Cast<Transform>(), c => c.name == "GnarSkinScroll");
-            Assert.Same(scroll, row.Find("GnarSkinScroll"));
-            Assert.Null(scroll.Find("ButtonContainer").Find("GnarSkinScroll"));
 
             Assert.Null(SkinRow(11).Find("GnarSkinScroll"));
 

@@ -17,7 +17,6 @@ namespace GnarSurvivor.Data
         private static string assetDir;
         private static ManualLogSource log;
         private static readonly Dictionary<string, Sprite> icons = new Dictionary<string, Sprite>();
-        private static readonly Dictionary<string, Texture2D> textures = new Dictionary<string, Texture2D>();
         private static readonly Dictionary<string, GnarModel> models = new Dictionary<string, GnarModel>();
         private static readonly Dictionary<string, Material> materials = new Dictionary<string, Material>();
         private static readonly Dictionary<string, Mesh> props = new Dictionary<string, Mesh>();
@@ -26,12 +25,10 @@ namespace GnarSurvivor.Data
         {
             log = logSource;
             assetDir = Path.Combine(pluginDir, "assets");
-            // A reload starts from empty caches, so changed files are read again.
-            icons.Clear(); textures.Clear(); models.Clear(); materials.Clear(); props.Clear();
             Manifest = JsonUtility.FromJson<GnarManifest>(File.ReadAllText(Full("manifest.json")));
             MiniClips = GnarClipSet.Load(File.ReadAllText(Full("clips/gnar_mini.json")));
             MegaClips = GnarClipSet.Load(File.ReadAllText(Full("clips/gnar_mega.json")));
-            log?.LogInfo($"Gnar assets: {Manifest.skins.Length} skin(s), {MiniClips.clips.Length} mini and {MegaClips.clips.Length} mega clips.");
+            log?.LogInfo($"[assets] {Manifest.skins.Length} skin(s), {MiniClips.clips.Length} mini and {MegaClips.clips.Length} mega clips.");
         }
 
         private static string Full(string path) => Path.Combine(assetDir, path);
@@ -48,7 +45,7 @@ namespace GnarSurvivor.Data
                 s = Sprite.Create(tex, new Rect(0f, 0f, tex.width, tex.height), new Vector2(0.5f, 0.5f));
                 s.name = Path.GetFileNameWithoutExtension(path);
             }
-            else log?.LogWarning("Gnar icon missing: " + path);
+            else log?.LogWarning("[assets] icon missing: " + path);
             // A missing file is cached as null, so it is looked up (and warned about) once.
             icons[path] = s;
             return s;
@@ -57,7 +54,6 @@ namespace GnarSurvivor.Data
         private static Texture2D GetTexture(string path)
         {
             if (string.IsNullOrEmpty(path)) return null;
-            if (textures.TryGetValue(path, out Texture2D cached)) return cached;
             Texture2D tex = null;
             string full = Full(path);
             if (File.Exists(full))
@@ -67,7 +63,6 @@ namespace GnarSurvivor.Data
                 if (ImageConversion.LoadImage(tex, File.ReadAllBytes(full))) tex.name = Path.GetFileNameWithoutExtension(path);
                 else tex = null;
             }
-            textures[path] = tex;
             return tex;
         }
 
