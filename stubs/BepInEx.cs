@@ -20,7 +20,7 @@ namespace BepInEx
         public BepInPlugin(string GUID, string Name, string Version) { this.GUID = GUID; this.Name = Name; this.Version = System.Version.Parse(Version); }
     }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)] public partial class BepInDependency : Attribute { public BepInDependency(string DependencyGUID) { } }
-    public partial class PluginInfo { public BepInPlugin Metadata; public string Location; public BaseUnityPlugin Instance; }
+    public partial class PluginInfo { public BepInPlugin Metadata; public string Location; }
     public static partial class Paths { public static string ConfigPath = Path.Combine(Directory.GetCurrentDirectory(), "BepInEx", "config"); }
     public abstract partial class BaseUnityPlugin : UnityEngine.MonoBehaviour
     {
@@ -31,7 +31,7 @@ namespace BepInEx
         {
             var m = (BepInPlugin)Attribute.GetCustomAttribute(GetType(), typeof(BepInPlugin));
             Info = Bootstrap.Chainloader.PluginInfos.TryGetValue(m.GUID, out var i) ? i : new PluginInfo { Metadata = m, Location = GetType().Assembly.Location };
-            Info.Instance = this; Logger = new ManualLogSource(m.Name); Config = new ConfigFile(Path.Combine(Paths.ConfigPath, m.GUID + ".cfg"), false, m);
+            Logger = new ManualLogSource(m.Name); Config = new ConfigFile(Path.Combine(Paths.ConfigPath, m.GUID + ".cfg"), false, m);
         }
     }
 }
@@ -46,9 +46,9 @@ namespace BepInEx.Bootstrap
         public static BaseUnityPlugin LoadPlugin(Type type, string location)
         {
             var m = (BepInPlugin)Attribute.GetCustomAttribute(type, typeof(BepInPlugin));
-            var info = PluginInfos[m.GUID] = new PluginInfo { Metadata = m, Location = location };
+            PluginInfos[m.GUID] = new PluginInfo { Metadata = m, Location = location };
             if (!manager) manager = new UnityEngine.GameObject("BepInEx_Manager");
-            return info.Instance = (BaseUnityPlugin)manager.AddComponent(type);
+            return (BaseUnityPlugin)manager.AddComponent(type);
         }
     }
 }

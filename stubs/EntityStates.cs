@@ -1,5 +1,5 @@
 // Stand-in for the game Risk of Rain 2 (EntityStates): states run by their machine (RoR2.EntityStateMachine), interrupt
-// priorities, the character main, idle and death states.
+// priorities, the character main, idle and death states (death turns the body's hurtbox colliders off).
 using System;
 using System.Collections.Generic;
 using RoR2;
@@ -39,7 +39,7 @@ public partial class BaseState : EntityState
     public override void OnEnter() { base.OnEnter(); var b = characterBody; if (b) { damageStat = b.damage; attackSpeedStat = b.attackSpeed; critStat = b.crit; } }
     protected bool RollCrit() => Util.CheckRoll(critStat);
 }
-public partial class BaseSkillState : BaseState { public GenericSkill activatorSkillSlot; }
+public partial class BaseSkillState : BaseState { }
 public partial class Idle : EntityState { }
 public partial class GenericCharacterMain : BaseState
 {
@@ -58,6 +58,9 @@ public partial class GenericCharacterDeath : BaseState
         base.OnEnter();
         if (characterMotor) characterMotor.moveDirection = Vector3.zero;
         if (characterDirection) characterDirection.moveVector = Vector3.zero;
+        // As the game does, the corpse's hurtboxes go off: no query finds it.
+        var m = GetModelTransform(); var g = m ? m.GetComponent<HurtBoxGroup>() : null;
+        if (g) foreach (var h in g.hurtBoxes) { var c = h ? h.GetComponent<Collider>() : null; if (c) c.enabled = false; }
         PlayDeathAnimation();
     }
     public virtual void PlayDeathAnimation(float crossfadeDuration = 0.1f) { }

@@ -35,7 +35,7 @@ namespace R2API
     {
         public static SkinDef CreateNewSkinDef(SkinDefParamsInfo info)
         {
-            var s = ScriptableObject.CreateInstance<SkinDef>(); s.name = info.Name; s.nameToken = info.NameToken; s.icon = info.Icon; s.rootObject = info.RootObject; return s;
+            var s = ScriptableObject.CreateInstance<SkinDef>(); s.name = info.Name; s.icon = info.Icon; return s;
         }
         public static bool AddSkinToCharacter(GameObject bodyPrefab, SkinDef skin)
         {

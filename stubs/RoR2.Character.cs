@@ -29,7 +29,7 @@ public partial class CharacterMotor : MonoBehaviour
             var d = target - h; float step = (body ? body.acceleration : 80f) * dt;
             velocity = d.magnitude <= step ? target : h + d.normalized * step;
         }
-        else velocity.y += -30f * dt;
+        else velocity += Physics.gravity * dt;
         var p = transform.position + velocity * dt;
         if (!unground && p.y <= 0f && velocity.y <= 0f) { p.y = 0f; velocity.y = 0f; isGrounded = true; }
         transform.position = p;
@@ -41,11 +41,7 @@ public partial class CharacterDirection : MonoBehaviour
     public Transform targetTransform, overrideAnimatorForwardTransform; public RootMotionAccumulator rootMotionAccumulator; public Animator modelAnimator;
     public bool driveFromRootRotation; public float turnSpeed = 360f, yaw; public Vector3 moveVector;
     static float YawOf(Vector3 v) => Mathf.Atan2(v.x, v.z) * Mathf.Rad2Deg;
-    public Vector3 forward
-    {
-        get => Quaternion.Euler(0f, yaw, 0f) * Vector3.forward;
-        set { if (value.x * value.x + value.z * value.z > 1e-6f) { yaw = YawOf(value); Apply(); } }
-    }
+    public Vector3 forward { set { if (value.x * value.x + value.z * value.z > 1e-6f) { yaw = YawOf(value); Apply(); } } }
     void Apply() { if (targetTransform) targetTransform.rotation = Quaternion.Euler(0f, yaw, 0f); }
     void Update()
     {
@@ -64,7 +60,7 @@ public partial class InputBankTest : MonoBehaviour
 }
 public partial class ModelLocator : MonoBehaviour { public Transform modelTransform, modelBaseTransform; public bool dontDetatchFromParent, normalizeToFloor; }
 public partial class SkinDefParams : ScriptableObject { public struct GameObjectActivation { } public struct MeshReplacement { } public struct ProjectileGhostReplacement { } public struct MinionSkinReplacement { } }
-public partial class SkinDef : ScriptableObject { public string nameToken; public Sprite icon; public GameObject rootObject; }
+public partial class SkinDef : ScriptableObject { public Sprite icon; }
 public partial class ModelSkinController : MonoBehaviour
 {
     public SkinDef[] skins = new SkinDef[0]; public int currentSkinIndex = -1; public event Action<int> onSkinApplied;
@@ -145,13 +141,12 @@ public partial class CameraTargetParams : MonoBehaviour
 {
     public struct CameraParamsOverrideRequest { public CharacterCameraParamsData cameraParamsData; public float priority; }
     public struct CameraParamsOverrideHandle { internal object target; public bool isValid => target != null; }
-    sealed class Entry { public CameraParamsOverrideRequest request; }
     public Transform cameraPivotTransform; public CharacterCameraParams cameraParams;
-    readonly List<Entry> overrides = new();
+    readonly List<object> overrides = new();
     public int overrideCount => overrides.Count;
     public CameraParamsOverrideHandle AddParamsOverride(CameraParamsOverrideRequest request, float transitionDuration = 0.2f)
-    { var e = new Entry { request = request }; overrides.Add(e); return new() { target = e }; }
-    public CameraParamsOverrideHandle RemoveParamsOverride(CameraParamsOverrideHandle handle, float transitionDuration = 0.2f) { overrides.Remove(handle.target as Entry); return default; }
+    { var e = new object(); overrides.Add(e); return new() { target = e }; }
+    public CameraParamsOverrideHandle RemoveParamsOverride(CameraParamsOverrideHandle handle, float transitionDuration = 0.2f) { overrides.Remove(handle.target); return default; }
 }
 public partial class CharacterDeathBehavior : MonoBehaviour
 {
@@ -165,7 +160,7 @@ public partial class CharacterDeathBehavior : MonoBehaviour
 public partial class GenericSkill : MonoBehaviour
 {
     public enum SkillOverridePriority { Default, Contextual }
-    public SkillFamily _skillFamily; public string skillName;
+    public SkillFamily _skillFamily;
     readonly List<(object source, SkillDef def, SkillOverridePriority priority)> overrides = new();
     SkillDef assigned; int _stock; float rechargeStopwatch;
     public SkillDef skillDef
@@ -191,7 +186,6 @@ public partial class GenericSkill : MonoBehaviour
         if (!d || !d.CanExecute(this)) return false;
         var m = EntityStateMachine.FindByCustomName(gameObject, d.activationStateMachineName);
         var state = EntityStateCatalog.InstantiateState(d.activationState);
-        if (state is BaseSkillState bss) bss.activatorSkillSlot = this;
         if (m && state != null && m.CanInterruptState(d.interruptPriority)) m.SetNextState(state);
         _stock = Mathf.Max(0, _stock - d.stockToConsume);
         return true;

@@ -8,14 +8,12 @@ namespace RoR2.Projectile;
 public partial class ProjectileManager
 {
     public static ProjectileManager instance { get; } = new();
-    public void FireProjectile(GameObject prefab, Vector3 position, Quaternion rotation, GameObject owner, float damage, float force, bool crit,
-        DamageColorIndex damageColorIndex = DamageColorIndex.Default, GameObject target = null, float speedOverride = -1f)
+    public void FireProjectile(GameObject prefab, Vector3 position, Quaternion rotation, GameObject owner, float damage, float force, bool crit)
     {
         if (!prefab) return;
         var go = Object.Instantiate(prefab, position, rotation);
         var pc = go.GetComponent<ProjectileController>(); if (pc) pc.owner = owner;
-        var pd = go.GetComponent<ProjectileDamage>(); if (pd) { pd.damage = damage; pd.force = force; pd.crit = crit; pd.damageColorIndex = damageColorIndex; }
-        var ps = go.GetComponent<ProjectileSimple>(); if (ps && speedOverride >= 0f) ps.desiredForwardSpeed = speedOverride;
+        var pd = go.GetComponent<ProjectileDamage>(); if (pd) { pd.damage = damage; pd.crit = crit; }
     }
 }
 public partial class ProjectileController : MonoBehaviour
@@ -43,7 +41,7 @@ public partial class ProjectileGhostController : MonoBehaviour
         transform.position = authorityTransform.position; transform.rotation = authorityTransform.rotation;
     }
 }
-public partial class ProjectileDamage : MonoBehaviour { public float damage, force; public bool crit; public DamageTypeCombo damageType; public DamageColorIndex damageColorIndex; }
+public partial class ProjectileDamage : MonoBehaviour { public float damage; public bool crit; public DamageTypeCombo damageType; }
 public partial class ProjectileSimple : MonoBehaviour
 {
     public float desiredForwardSpeed, lifetime = 5f; float stopwatch;
@@ -78,8 +76,8 @@ public partial class ProjectileOverlapAttack : MonoBehaviour
             var at = hb.transform.position;
             hc.TakeDamage(new()
             {
-                attacker = owner, inflictor = gameObject, damage = pd.damage * damageCoefficient, crit = pd.crit, procCoefficient = overlapProcCoefficient,
-                damageType = pd.damageType, position = at, force = forceVector + (at - transform.position).normalized * pushAwayForce
+                attacker = owner, damage = pd.damage * damageCoefficient, crit = pd.crit, procCoefficient = overlapProcCoefficient,
+                damageType = pd.damageType, position = at
             });
             if (impactEffect) EffectManager.SpawnEffect(impactEffect, new() { origin = at }, true);
         }
@@ -104,9 +102,8 @@ public partial class ProjectileImpactExplosion : MonoBehaviour
         if (impactEffect) EffectManager.SpawnEffect(impactEffect, new() { origin = transform.position, scale = blastRadius }, true);
         if (pd) new BlastAttack
         {
-            attacker = owner, inflictor = gameObject, teamIndex = team, position = transform.position, radius = blastRadius,
-            baseDamage = pd.damage * blastDamageCoefficient, baseForce = pd.force, bonusForce = bonusBlastForce, crit = pd.crit,
-            procCoefficient = blastProcCoefficient, damageType = pd.damageType, falloffModel = falloffModel, damageColorIndex = pd.damageColorIndex
+            attacker = owner, teamIndex = team, position = transform.position, radius = blastRadius, baseDamage = pd.damage * blastDamageCoefficient,
+            crit = pd.crit, procCoefficient = blastProcCoefficient, damageType = pd.damageType, falloffModel = falloffModel
         }.Fire();
         Destroy(gameObject);
     }

@@ -21,8 +21,8 @@ public enum BuffIndex { None = -1 }
 [Flags] public enum DamageSource : uint { NoneSpecified = 0, Primary = 1, Secondary = 2, Utility = 4, Special = 8 }
 [Serializable] public partial struct DamageTypeCombo
 {
-    public DamageType damageType; public DamageTypeExtended damageTypeExtended; public DamageSource damageSource;
-    public DamageTypeCombo(DamageType t, DamageTypeExtended e, DamageSource s) { damageType = t; damageTypeExtended = e; damageSource = s; }
+    public DamageType damageType;
+    public DamageTypeCombo(DamageType t, DamageTypeExtended e, DamageSource s) => damageType = t;
     public static DamageTypeCombo GenericSecondary => new DamageTypeCombo(0, 0, DamageSource.Secondary);
     public static DamageTypeCombo GenericUtility => new DamageTypeCombo(0, 0, DamageSource.Utility);
 }
@@ -163,16 +163,16 @@ public partial class HealthComponent : MonoBehaviour
 }
 public partial class DamageInfo
 {
-    public float damage, procCoefficient = 1f; public bool crit; public GameObject attacker, inflictor; public Vector3 position, force;
+    public float damage, procCoefficient = 1f; public bool crit; public GameObject attacker; public Vector3 position;
     public DamageTypeCombo damageType; public DotController.DotIndex dotIndex = DotController.DotIndex.None;
 }
 public partial class DamageReport
 {
-    public DamageInfo damageInfo; public HealthComponent victim; public CharacterBody victimBody, attackerBody;
+    public DamageInfo damageInfo; public CharacterBody victimBody, attackerBody;
     public GameObject attacker; public float damageDealt; public DotController.DotIndex dotType;
     public DamageReport(DamageInfo di, HealthComponent victim, float damageDealt)
     {
-        damageInfo = di; this.victim = victim; victimBody = victim.body; attacker = di.attacker;
+        damageInfo = di; victimBody = victim.body; attacker = di.attacker;
         attackerBody = attacker ? attacker.GetComponent<CharacterBody>() : null; this.damageDealt = damageDealt; dotType = di.dotIndex;
     }
 }
@@ -184,12 +184,11 @@ public static partial class GlobalEventManager
 public partial class BlastAttack
 {
     public enum FalloffModel { None, Linear }
-    public struct Result { public int hitCount; }
     public GameObject attacker, inflictor; public TeamIndex teamIndex; public Vector3 position, bonusForce;
     public float radius, baseDamage, baseForce, procCoefficient = 1f; public bool crit;
     public DamageTypeCombo damageType; public FalloffModel falloffModel = FalloffModel.Linear;
     public DamageColorIndex damageColorIndex; public AttackerFiltering attackerFiltering;
-    public Result Fire()
+    public void Fire()
     {
         var hits = new List<(HealthComponent hc, Vector3 at)>();
         foreach (var (_, hb) in HurtQuery.Near(position, radius))
@@ -201,11 +200,9 @@ public partial class BlastAttack
         foreach (var (hc, at) in hits)
             hc.TakeDamage(new()
             {
-                attacker = attacker, inflictor = inflictor, crit = crit, procCoefficient = procCoefficient, damageType = damageType, position = at,
-                damage = baseDamage * (falloffModel == FalloffModel.None ? 1f : Mathf.Clamp(1f - Vector3.Distance(at, position) / Mathf.Max(radius, 1e-4f), 0.25f, 1f)),
-                force = (at - position).normalized * baseForce + bonusForce
+                attacker = attacker, crit = crit, procCoefficient = procCoefficient, damageType = damageType, position = at,
+                damage = baseDamage * (falloffModel == FalloffModel.None ? 1f : Mathf.Clamp(1f - Vector3.Distance(at, position) / Mathf.Max(radius, 1e-4f), 0.25f, 1f))
             });
-        return new() { hitCount = hits.Count };
     }
 }
 public partial class BuffDef : ScriptableObject { public BuffIndex buffIndex = BuffIndex.None; public Color buffColor = Color.white; public bool canStack, isDebuff, isHidden; public Sprite iconSprite; }
@@ -216,11 +213,11 @@ public static partial class BuffCatalog
     public static BuffIndex FindBuffIndex(string name) => (BuffIndex)defs.FindIndex(d => d.name == name);
     internal static bool Add(BuffDef d) { if (!d || defs.Contains(d)) return false; d.buffIndex = (BuffIndex)defs.Count; defs.Add(d); return true; }
 }
-public partial class ItemDef : ScriptableObject { public ItemIndex itemIndex = ItemIndex.None; }
+public partial class ItemDef : ScriptableObject { }
 public static partial class ItemCatalog
 {
     static List<ItemDef> defs;
-    static List<ItemDef> Defs => defs ??= new[] { "Syringe", "Hoof", "Bear", "CritGlasses" }.Select((n, i) => { var d = ScriptableObject.CreateInstance<ItemDef>(); d.name = n; d.itemIndex = (ItemIndex)i; return d; }).ToList();
+    static List<ItemDef> Defs => defs ??= new[] { "Syringe", "Hoof", "Bear", "CritGlasses" }.Select(n => { var d = ScriptableObject.CreateInstance<ItemDef>(); d.name = n; return d; }).ToList();
     public static ItemDef GetItemDef(ItemIndex i) => i >= 0 && (int)i < Defs.Count ? Defs[(int)i] : null;
     public static ItemIndex FindItemIndex(string name) => (ItemIndex)Defs.FindIndex(d => d.name == name);
 }
@@ -292,7 +289,7 @@ public static partial class LegacyResourcesAPI
         var d = ScriptableObject.CreateInstance<SkillDef>(); d.name = d.skillName = "Commando" + name;
         d.activationState = new SerializableEntityStateType(typeof(Idle)); d.activationStateMachineName = machine; d.baseRechargeInterval = cooldown;
         var f = ScriptableObject.CreateInstance<SkillFamily>(); f.variants = new[] { new SkillFamily.Variant { skillDef = d } };
-        var s = g.AddComponent<GenericSkill>(); s._skillFamily = f; s.skillName = name; return s;
+        var s = g.AddComponent<GenericSkill>(); s._skillFamily = f; return s;
     }
     // A projectile prefab (and its ghost); parts adds its own components, then come ProjectileDamage and ProjectileController.
     static void Projectile(string path, string ghost, Action<GameObject> parts)
@@ -317,28 +314,26 @@ public static partial class LegacyResourcesAPI
         var dir = body.AddComponent<CharacterDirection>(); dir.turnSpeed = 720f;
         body.AddComponent<CharacterDeathBehavior>().deathState = new SerializableEntityStateType(typeof(GenericCharacterDeath));
         var ml = body.AddComponent<ModelLocator>();
-        var ctp = body.AddComponent<CameraTargetParams>(); ctp.cameraParams = ScriptableObject.CreateInstance<CharacterCameraParams>(); ctp.cameraPivotTransform = body.transform;
+        var ctp = body.AddComponent<CameraTargetParams>(); ctp.cameraParams = ScriptableObject.CreateInstance<CharacterCameraParams>();
         body.AddComponent<SfxLocator>();
         cb.aimOriginTransform = Child(body, "AimOrigin", 1.4f).transform;
         var modelBase = Child(body, "ModelBase");
         var model = Child(modelBase, "mdlCommandoDualies");
-        ml.modelTransform = model.transform; ml.modelBaseTransform = dir.targetTransform = modelBase.transform;
+        ml.modelTransform = model.transform; dir.targetTransform = modelBase.transform;
         // Bones "name y x z" (missing numbers are 0).
         model.AddComponent<ChildLocator>().transformPairs = ("Base,Pelvis .95,Stomach 1.1,Chest 1.3,Neck 1.48,Head 1.6,UpperArmL 1.4 -.25,UpperArmR 1.4 .25,HandL 1 -.45 .1,HandR 1 .45 .1," +
             "ThighL .85 -.15,ThighR .85 .15,CalfL .45 -.15,CalfR .45 .15,FootL .08 -.15 .05,FootR .08 .15 .05").Split(',').Select(b => b.Split(' ')).Select(b => new ChildLocator.NameTransformPair {
                 name = b[0], transform = Child(model, b[0], F(b, 1), F(b, 2), F(b, 3)).transform }).ToArray();
-        var cm = model.AddComponent<CharacterModel>(); cm.body = cb; cm.autoPopulateLightInfos = true;
+        var cm = model.AddComponent<CharacterModel>(); cm.body = cb;
         cm.itemDisplayRuleSet = ScriptableObject.CreateInstance<ItemDisplayRuleSet>();
         cm.itemDisplayRuleSet.keyAssetRuleGroups = new[] { ("Syringe", "Chest", .1f, -.15f), ("Hoof", "CalfL", .2f, 0f), ("Bear", "Chest", .05f, .15f), ("CritGlasses", "Head", .05f, .12f) }.Select(r =>
             new ItemDisplayRuleSet.KeyAssetRuleGroup { keyAsset = ItemCatalog.GetItemDef(ItemCatalog.FindItemIndex(r.Item1)), displayRuleGroup = new DisplayRuleGroup { rules = new[] {
                 new ItemDisplayRule { followerPrefab = Engine.NewPrefab("Display" + r.Item1), childName = r.Item2, localPos = new Vector3(0f, r.Item3, r.Item4), localScale = Vector3.one * .3f } } } }).ToArray();
-        var skin = ScriptableObject.CreateInstance<SkinDef>(); skin.name = "skinCommandoDefault"; skin.nameToken = "DEFAULT_SKIN"; skin.rootObject = model;
-        model.AddComponent<ModelSkinController>().skins = new[] { skin };
         var hurt = Child(model, "HurtBox", .9f); hurt.layer = LayerIndex.entityPrecise.intVal;
         var cap = hurt.AddComponent<CapsuleCollider>(); cap.radius = .5f; cap.height = 1.8f; cap.direction = 1;
         var hbg = model.AddComponent<HurtBoxGroup>(); var hb = hurt.AddComponent<HurtBox>();
-        hb.healthComponent = body.GetComponent<HealthComponent>(); hb.isBullseye = true; hb.hurtBoxGroup = hbg;
-        hbg.hurtBoxes = new[] { hb }; hbg.mainHurtBox = hb; hbg.bullseyeCount = 1;
+        hb.healthComponent = body.GetComponent<HealthComponent>();
+        hbg.hurtBoxes = new[] { hb }; hbg.mainHurtBox = hb;
         prefabs["Prefabs/CharacterBodies/CommandoBody"] = body;
         // Effects: plain objects that remove themselves after a second.
         foreach (var p in new[] { "OmniEffect/OmniImpactVFXSlash", "ImpactEffects/ExplosionVFX", "OmniEffect/OmniExplosionVFXQuick", "ImpactEffects/CharacterLandImpact" })

@@ -2,7 +2,6 @@
 // angles in Unity's Z-X-Y order, degrees, left-handed axes), Color, Mathf, Random (seeded 0), Ray, Rect,
 // Bounds, LayerMask.
 using System;
-using System.Globalization;
 using N = System.Numerics;
 #pragma warning disable CS0660, CS0661
 namespace UnityEngine
@@ -51,7 +50,6 @@ namespace UnityEngine
         public static Vector3 LerpUnclamped(Vector3 a, Vector3 b, float t) => a + (b - a) * t;
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
         public bool Equals(Vector3 o) => x == o.x && y == o.y && z == o.z;
-        public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F2}, {1:F2}, {2:F2})", x, y, z);
     }
     [Serializable]
     public partial struct Quaternion

@@ -1,7 +1,8 @@
 // Stand-in for UnityEngine (physics): Collider, SphereCollider, CapsuleCollider, Rigidbody (moved each fixed step:
-// gravity when useGravity, drag, position += velocity * dt; nothing when kinematic; no contacts), and Physics queries
-// against the flat ground plane y = 0 (layer 11, collider Physics.Ground) and the live sphere/capsule colliders
-// (world shape from the transform: centre at the transform, radius times the largest lossy scale).
+// gravity when useGravity, drag, position += velocity * dt; nothing when kinematic; no contacts), Physics.gravity (the
+// game's (0, -30, 0), for rigidbodies and the character motor alike), and Physics queries against the flat ground plane
+// y = 0 (layer 11, Raycast only) and the live, enabled sphere/capsule colliders (world shape from the transform: centre
+// at the transform, radius times the largest lossy scale).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -39,16 +40,14 @@ namespace UnityEngine
         internal void Integrate(float dt)
         {
             if (isKinematic) return;
-            if (useGravity) velocity += new Vector3(0f, -9.81f, 0f) * dt;
+            if (useGravity) velocity += Physics.gravity * dt;
             velocity *= Mathf.Clamp01(1f - drag * dt);
             transform.position += velocity * dt;
         }
     }
     public static partial class Physics
     {
-        static Collider ground;
-        // The ground plane's collider (a prefab-side object on layer 11, never in LiveColliders).
-        public static Collider Ground { get { if (!ground) { var g = Engine.NewPrefab("World"); g.layer = 11; ground = g.AddComponent<Collider>(); } return ground; } }
+        public static Vector3 gravity = new Vector3(0f, -30f, 0f);
         static IEnumerable<(Collider c, Vector3 a, Vector3 b, float r)> Shapes(int mask, QueryTriggerInteraction q)
         {
             foreach (var c in Engine.LiveColliders)
@@ -91,7 +90,6 @@ namespace UnityEngine
         public static int OverlapSphereNonAlloc(Vector3 position, float radius, Collider[] results, int layerMask, QueryTriggerInteraction queryTriggerInteraction)
         {
             int n = 0;
-            if ((layerMask & (1 << 11)) != 0 && position.y - radius <= 0f && n < results.Length) results[n++] = Ground;
             foreach (var (c, a, b, r) in Shapes(layerMask, queryTriggerInteraction))
                 if (n < results.Length && (position - Closest(a, b, position)).magnitude <= radius + r) results[n++] = c;
             return n;

@@ -11,12 +11,12 @@ using Newtonsoft.Json.Serialization;
 
 namespace UnityEngine.Rendering { public enum ShadowCastingMode { Off, On } }
 namespace UnityEngine.Networking { public static partial class NetworkServer { public static bool active = true; } }
-namespace UnityEngine.AddressableAssets { [Serializable] public partial class AssetReferenceT<TObject> where TObject : Object { public string AssetGUID; public AssetReferenceT(string guid) => AssetGUID = guid; } }
+namespace UnityEngine.AddressableAssets { [Serializable] public partial class AssetReferenceT<TObject> where TObject : Object { public AssetReferenceT(string guid) { } } }
 namespace UnityEngine
 {
     public sealed partial class Mesh : Object
     {
-        public Vector3[] vertices = new Vector3[0], normals = new Vector3[0];
+        public Vector3[] vertices = new Vector3[0];
         public Vector2[] uv = new Vector2[0];
         int[] tris = new int[0];
         public int[] triangles { get => tris; set => tris = value ?? new int[0]; }
@@ -27,28 +27,16 @@ namespace UnityEngine
             bounds = vertices.Length == 0 ? default : new Bounds(vertices[0], Vector3.zero);
             foreach (var p in vertices) bounds.Encapsulate(p);
         }
-        public void RecalculateNormals()
-        {
-            var acc = new Vector3[vertices.Length];
-            for (int i = 0; i + 2 < triangles.Length; i += 3)
-            {
-                int a = triangles[i], b = triangles[i + 1], c = triangles[i + 2];
-                var f = Vector3.Cross(vertices[b] - vertices[a], vertices[c] - vertices[a]);
-                acc[a] += f; acc[b] += f; acc[c] += f;
-            }
-            normals = acc.Select(x => x.normalized).ToArray();
-        }
+        public void RecalculateNormals() { }
     }
     public sealed partial class Shader : Object
     {
-        static readonly Dictionary<string, Shader> all = new Dictionary<string, Shader>();
-        public static Shader Find(string name) => all.TryGetValue(name, out var s) ? s : all[name] = new Shader { name = name };
+        public static Shader Find(string name) => new Shader { name = name };
     }
     public partial class Material : Object
     {
-        public Shader shader;
         public Texture mainTexture;
-        public Material(Shader shader) => this.shader = shader;
+        public Material(Shader shader) { }
     }
     public partial class Texture : Object { public int width, height; }
     public sealed partial class Texture2D : Texture { public Texture2D(int width, int height) { this.width = width; this.height = height; } }

@@ -1,6 +1,6 @@
 // Stand-in for Unity UI (uGUI) and the event system: UnityEngine.UI ScrollRect (horizontalNormalizedPosition clamped
 // 0..1, moving content.anchoredPosition.x), RectMask2D, ContentSizeFitter (applied when its RectTransform's rect is
-// read: preferred width = the sum of its active children's widths, preferred height = the tallest child);
+// read: preferred width = the sum of its active children's widths);
 // UnityEngine.EventSystems EventSystem, PointerEventData, IScrollHandler; UnityEngine.RectTransformUtility.
 using System.Linq;
 
@@ -16,7 +16,6 @@ namespace UnityEngine.UI
             if (!enabled) return;
             var kids = rt.children.OfType<RectTransform>().Where(c => c.go.activeSelf).Select(c => c.rect).ToList();
             if (horizontalFit != FitMode.Unconstrained) rt.sizeDelta.x = kids.Sum(r => r.width) - (rt.anchorMax.x - rt.anchorMin.x) * rt.ParentSize.x;
-            if (verticalFit != FitMode.Unconstrained) rt.sizeDelta.y = (kids.Count > 0 ? kids.Max(r => r.height) : 0f) - (rt.anchorMax.y - rt.anchorMin.y) * rt.ParentSize.y;
         }
     }
     public partial class ScrollRect : MonoBehaviour

@@ -80,7 +80,7 @@ namespace UnityEngine
     {
         [SerializeField] bool m_Enabled = true;
         internal bool awoken, onEnabled, started;
-        public bool enabled { get => m_Enabled; set { if (m_Enabled == value) return; m_Enabled = value; Sync(); } }
+        public bool enabled => m_Enabled;
         internal void Sync()
         {
             if (destroyed || go.isPrefab) return;
@@ -155,8 +155,7 @@ namespace UnityEngine
     }
     public static partial class Time
     {
-        public static float time, deltaTime, unscaledTime, fixedDeltaTime = 0.02f, timeScale = 1f;
-        public static int frameCount;
+        public static float time, deltaTime, fixedDeltaTime = 0.02f, timeScale = 1f;
     }
     public static partial class Engine
     {
@@ -179,7 +178,6 @@ namespace UnityEngine
         {
             FlushDestroys();
             float dt = real * Time.timeScale, fdt = Time.fixedDeltaTime;
-            Time.frameCount++; Time.unscaledTime += real;
             acc += dt; scaled += dt;
             while (acc >= fdt - 1e-9)
             {
@@ -237,8 +235,7 @@ namespace UnityEngine
             }
             else o.destroyed = true;
         }
-        internal static Object Copy(Object o, Vector3? pos, Quaternion? rot) => o is Component c
-            ? Clone(c.go, false, c.go.name + "(Clone)", pos, rot).comps[c.go.comps.IndexOf(c)] : Clone((GameObject)o, false, o.name + "(Clone)", pos, rot);
+        internal static Object Copy(Object o, Vector3? pos, Quaternion? rot) => Clone((GameObject)o, false, o.name + "(Clone)", pos, rot);
         // The hierarchy clone: serialized fields copied, references into the copied hierarchy remapped.
         internal static GameObject Clone(GameObject original, bool asPrefab, string name, Vector3? pos = null, Quaternion? rot = null)
         {

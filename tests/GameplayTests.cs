@@ -132,13 +132,17 @@ namespace GnarSurvivor.Tests
             Host.Hit(enemy, gnar, 10f);
             Host.Hit(enemy, gnar, 10f);
             Assert.Equal(new[] { 46.8f, 10f, 10f, 86.4f }, Dealt(enemy));
+            var small = Host.Enemy(new Vector3(0f, 0f, -10f), 500f);
+            for (int i = 0; i < 3; i++) Host.Hit(small, gnar, 10f);
+            // Below the cap (8% of 500 = 40 < 6 × 12 = 72): 1.2 × 12 + 40 = 54.4.
+            Assert.Equal(new[] { 10f, 10f, 10f, 54.4f }, Dealt(small));
             Engine.Step(4.5f);
             Assert.False(gnar.HasBuff(GnarContent.HyperBuff));
             Assert.Equal(1f, gnar.attackSpeed, 3);
         }
 
         [Fact]
-        public void HopBouncesOffAnEnemyUnderfootElseLandsWithTheWeakerBlast()
+        public void HopBouncesOffAnEnemyUnderfootElseLandsWithTheWeakerBlastEvenOverACorpse()
         {
             var gnar = Host.Gnar();
             var under = Host.Enemy(new Vector3(0f, 0f, 16f));
@@ -153,6 +157,16 @@ namespace GnarSurvivor.Tests
             Engine.Step(2.5f);
             Assert.Equal(new[] { 10.8f }, Dealt(beside));
             Assert.True(gnar.GetComponent<CharacterMotor>().isGrounded);
+            Host.Clear();
+
+            // A corpse's hurtbox is off, so nothing is underfoot: no bounce, the landing blast.
+            gnar = Host.Gnar();
+            var corpse = Host.Enemy(new Vector3(0f, 0f, 16f));
+            beside = Host.Enemy(new Vector3(2.5f, 0f, 20f));
+            Host.Hit(corpse, null, 1000f);
+            gnar.skillLocator.utility.ExecuteIfReady();
+            Engine.Step(2.5f);
+            Assert.Equal(new[] { 10.8f }, Dealt(beside));
         }
 
         [Fact]
@@ -206,7 +220,7 @@ namespace GnarSurvivor.Tests
         {
             var gnar = Mega();
             var rock = GnarModelController.Of(gnar).mega.Joint("R_Hand").Find("rock").gameObject;
-            var enemy = Host.Enemy(new Vector3(5f, 0f, 54f));
+            var enemy = Host.Enemy(new Vector3(5f, 0f, 26f));
             Assert.False(rock.activeSelf);
             gnar.skillLocator.primary.ExecuteIfReady();
             Engine.Step(0.1f);
@@ -217,7 +231,8 @@ namespace GnarSurvivor.Tests
             Assert.Empty(ProjectileController.instancesList);
             var blast = EffectManager.spawned.Last(e => e.prefab == Projectiles.GnarProjectiles.ExplosionBig).data.origin;
             Assert.Equal(0f, blast.y, 0);
-            Assert.InRange(blast.z, 50f, 58f);
+            // From 1.4 up, 1.2 ahead at 58 tilted up 3°: vy 3.04, vz 57.92; 1.4 + 3.04t - 15t² = 0 at t 0.423 s, so z 1.2 + 57.92 × 0.423 = 25.7, give or take a 0.02 s step.
+            Assert.Equal(25.7, blast.z, 1.5);
             Assert.Equal(new[] { 104.16f }, Dealt(enemy));
         }
 
