@@ -78,14 +78,13 @@ namespace UnityEngine
     }
     public partial class Behaviour : Component
     {
-        [SerializeField] bool m_Enabled = true;
         internal bool awoken, onEnabled, started;
-        public bool enabled => m_Enabled;
+        public bool enabled => true;
         internal void Sync()
         {
             if (destroyed || go.isPrefab) return;
             if (!awoken && go.activeInHierarchy) { awoken = true; Engine.Call(this, "Awake"); if (destroyed) return; }
-            bool want = awoken && m_Enabled && go.activeInHierarchy;
+            bool want = awoken && go.activeInHierarchy;
             if (want != onEnabled) { onEnabled = want; Engine.Call(this, want ? "OnEnable" : "OnDisable"); }
         }
     }

@@ -27,7 +27,8 @@ namespace GnarSurvivor.Tests
             w.Write("RIFF"u8); w.Write(36 + size); w.Write("WAVEfmt "u8); w.Write(16); w.Write((short)1); w.Write((short)1);
             w.Write(22050); w.Write(22050 * bits / 8); w.Write((short)(bits / 8)); w.Write(bits); w.Write("data"u8); w.Write(size);
             for (int i = 0; i < size / 2; i++) w.Write(i % 2 == 0 ? Peak : (short)-Peak);
-            foreach (string evt in events) File.WriteAllBytes(Path.Combine(audio, evt + ".wav"), ((MemoryStream)w.BaseStream).ToArray());
+            byte[] wav = ((MemoryStream)w.BaseStream).ToArray();
+            foreach (string evt in events) File.WriteAllBytes(Path.Combine(audio, evt + ".wav"), wav);
             GnarAudio.Init(dir, null);
         }
 
