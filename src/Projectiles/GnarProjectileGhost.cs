@@ -90,12 +90,17 @@ namespace GnarSurvivor.Projectiles
                     sphere.GetComponent<MeshRenderer>().sharedMaterial = GnarAssets.GetMaterial(null, "rock");
                     return true;
                 }
-                meshT.gameObject.AddComponent<MeshFilter>();
-                meshT.gameObject.AddComponent<MeshRenderer>();
             }
 
             if (mesh)
             {
+                if (!meshT.GetComponent<MeshFilter>())
+                {
+                    // First mesh on this child: a sphere fallback from an earlier resolve goes.
+                    for (int i = meshT.childCount - 1; i >= 0; i--) Destroy(meshT.GetChild(i).gameObject);
+                    meshT.gameObject.AddComponent<MeshFilter>();
+                    meshT.gameObject.AddComponent<MeshRenderer>();
+                }
                 meshT.GetComponent<MeshFilter>().sharedMesh = mesh;
                 meshT.GetComponent<MeshRenderer>().sharedMaterial = mat;
             }
