@@ -12,8 +12,7 @@ using GnarSurvivor.UI;
 namespace GnarSurvivor
 {
     /// <summary>
-    /// Guid and Version below repeat the attribute strings and must stay equal to them. Every
-    /// player must run this same plugin version.
+    /// Every player must run this same plugin version.
     /// </summary>
     [BepInDependency("com.bepis.r2api.content_management")]
     [BepInDependency("com.bepis.r2api.prefab")]
@@ -23,7 +22,7 @@ namespace GnarSurvivor
     [BepInDependency("com.bepis.r2api.recalculatestats")]
     [BepInDependency("com.bepis.r2api.networking")]
     [NetworkCompatibility(CompatibilityLevel.EveryoneMustHaveMod, VersionStrictness.EveryoneNeedSameModVersion)]
-    [BepInPlugin("com.woo.gnarsurvivor", "GnarSurvivor", "1.3.3")]
+    [BepInPlugin(Guid, Name, Version)]
     public class GnarPlugin : BaseUnityPlugin
     {
         public const string Guid = "com.woo.gnarsurvivor";
