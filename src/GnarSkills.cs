@@ -120,20 +120,20 @@ namespace GnarSurvivor
         public override bool CanExecute(GenericSkill skillSlot)
         {
             // Reads the rage buff count instead of the controller's rage, so the check also holds
-            // on clients where the controller does nothing. Needs a count of at least 100.
+            // on clients where the controller does nothing. Needs a count of at least MaxRage.
             return base.CanExecute(skillSlot) && skillSlot.characterBody
-                && !(skillSlot.characterBody.GetBuffCount(GnarContent.RageBuff) < 100);
+                && skillSlot.characterBody.GetBuffCount(GnarContent.RageBuff) >= GnarRageController.MaxRage;
         }
 
         public override bool IsReady(GenericSkill skillSlot)
         {
             return base.IsReady(skillSlot) && skillSlot.characterBody
-                && !(skillSlot.characterBody.GetBuffCount(GnarContent.RageBuff) < 100);
+                && skillSlot.characterBody.GetBuffCount(GnarContent.RageBuff) >= GnarRageController.MaxRage;
         }
 
         public override Sprite GetCurrentIcon(GenericSkill skillSlot)
         {
-            if (skillSlot.characterBody && skillSlot.characterBody.GetBuffCount(GnarContent.RageBuff) >= 100)
+            if (skillSlot.characterBody && skillSlot.characterBody.GetBuffCount(GnarContent.RageBuff) >= GnarRageController.MaxRage)
                 return icon;
             return GnarAssets.GetIcon("icons/gnartransformtired.png") ?? icon;
         }
