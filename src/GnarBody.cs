@@ -159,11 +159,11 @@ namespace GnarSurvivor
             // "MainHurtbox".
             SetupHurtbox(body, model, locator);
 
-            var locator2 = body.GetComponent<ModelLocator>();
-            locator2.modelTransform = model.transform;
-            locator2.modelBaseTransform = modelBaseT;
-            locator2.dontDetatchFromParent = false;
-            locator2.normalizeToFloor = false;
+            var modelLocator = body.GetComponent<ModelLocator>();
+            modelLocator.modelTransform = model.transform;
+            modelLocator.modelBaseTransform = modelBaseT;
+            modelLocator.dontDetatchFromParent = false;
+            modelLocator.normalizeToFloor = false;
 
             var direction = body.GetComponent<CharacterDirection>();
             if (direction)
@@ -213,17 +213,17 @@ namespace GnarSurvivor
         /// </summary>
         static void SetupHurtbox(GameObject body, GameObject model, ChildLocator locator)
         {
-            var hitbox = new GameObject("MainHurtbox");
-            hitbox.transform.SetParent(model.transform, false);
-            hitbox.transform.localPosition = new Vector3(0, 0.9f, 0);
-            hitbox.layer = LayerIndex.entityPrecise.intVal;
-            var capsule = hitbox.AddComponent<CapsuleCollider>();
+            var mainHurtbox = new GameObject("MainHurtbox");
+            mainHurtbox.transform.SetParent(model.transform, false);
+            mainHurtbox.transform.localPosition = new Vector3(0, 0.9f, 0);
+            mainHurtbox.layer = LayerIndex.entityPrecise.intVal;
+            var capsule = mainHurtbox.AddComponent<CapsuleCollider>();
             capsule.radius = 0.5f;
             capsule.height = 1.5f;
             capsule.direction = 1;
 
             var group = model.AddComponent<HurtBoxGroup>();
-            var hurtBox = hitbox.AddComponent<HurtBox>();
+            var hurtBox = mainHurtbox.AddComponent<HurtBox>();
             hurtBox.healthComponent = body.GetComponent<HealthComponent>();
             hurtBox.isBullseye = true;
             hurtBox.isSniperTarget = true;
@@ -237,7 +237,7 @@ namespace GnarSurvivor
             group.bullseyeCount = 1;
 
             locator.transformPairs = locator.transformPairs
-                .Append(new ChildLocator.NameTransformPair { name = "MainHurtbox", transform = hitbox.transform })
+                .Append(new ChildLocator.NameTransformPair { name = "MainHurtbox", transform = mainHurtbox.transform })
                 .ToArray();
         }
 

@@ -48,18 +48,18 @@ namespace GnarSurvivor
             if (!NetworkServer.active || !body) return;
             if (r.attackerBody == body && r.victimBody != body)
             {
-                float q = Mathf.Clamp01(r.damageInfo.procCoefficient);
+                float proc = Mathf.Clamp01(r.damageInfo.procCoefficient);
                 // The hyper blast uses proc 0, so it returns here: it grants no rage and never
                 // counts toward its own three-hit chain.
-                if (q <= 0f) return; // zero-proc hits (such as the hyper blast) grant nothing
+                if (proc <= 0f) return;
                 // Example: a hit for 3x base damage at proc 1 gives 2.2 + 1.05 = 3.25 rage. The
                 // bonus part caps at 3, so one hit gives at most 5.2 before the config multiplier.
-                Gain((2.2f + Mathf.Min(3f, r.damageDealt / Mathf.Max(1f, body.damage) * .35f)) * q);
-                if (body.HasBuff(GnarContent.HyperBuff) && r.victimBody && q > 0f)
+                Gain((2.2f + Mathf.Min(3f, r.damageDealt / Mathf.Max(1f, body.damage) * .35f)) * proc);
+                if (body.HasBuff(GnarContent.HyperBuff) && r.victimBody)
                 {
                     GameObject key = r.victimBody.gameObject;
-                    hyperHits.TryGetValue(key, out int n); n++;
-                    if (n >= 3)
+                    hyperHits.TryGetValue(key, out int hits); hits++;
+                    if (hits >= 3)
                     {
                         hyperHits[key] = 0;
                         new BlastAttack()
@@ -74,7 +74,7 @@ namespace GnarSurvivor
                         }.Fire();
                         Audio.GnarAudio.Play(body.gameObject, "Play_sfx_Gnar_GnarBasicAttack2_OnHit");
                     }
-                    else hyperHits[key] = n;
+                    else hyperHits[key] = hits;
                     // Bounds the table, since dead victims are never removed; clearing resets
                     // every partial count.
                     if (hyperHits.Count > 32) hyperHits.Clear();
