@@ -64,15 +64,15 @@ namespace GnarSurvivor.States
 			{
 				if (!characterMotor.isGrounded && launchSpeed > 0.01f)
 				{
-				    Vector3 lv = characterMotor.velocity;
-				    float lhs = new Vector2(lv.x, lv.z).magnitude;
-				    if (lhs < launchSpeed)
+				    Vector3 velocity = characterMotor.velocity;
+				    float horizontalSpeed = new Vector2(velocity.x, velocity.z).magnitude;
+				    if (horizontalSpeed < launchSpeed)
 				    {
 				        // Scales x and z together to keep the current heading. Near zero there is
 				        // no heading to keep, so it falls back to the launch direction.
-				        if (lhs > 0.01f) { float s = launchSpeed / lhs; lv.x *= s; lv.z *= s; }
-				        else { lv.x = dir.x * launchSpeed; lv.z = dir.z * launchSpeed; }
-				        characterMotor.velocity = lv;
+				        if (horizontalSpeed > 0.01f) { float scale = launchSpeed / horizontalSpeed; velocity.x *= scale; velocity.z *= scale; }
+				        else { velocity.x = dir.x * launchSpeed; velocity.z = dir.z * launchSpeed; }
+				        characterMotor.velocity = velocity;
 				    }
 				}
 

@@ -67,8 +67,7 @@ namespace GnarSurvivor.States
         protected bool EnemyUnderfoot()
         {
             var at = transform.position + Vector3.down * .75f;
-            float r = 1.0f;
-            int hits = Physics.OverlapSphereNonAlloc(at, r, overlapBuffer, LayerIndex.entityPrecise.mask, QueryTriggerInteraction.Collide);
+            int hits = Physics.OverlapSphereNonAlloc(at, 1f, overlapBuffer, LayerIndex.entityPrecise.mask, QueryTriggerInteraction.Collide);
             for (int i = 0; i < hits; i++)
             {
                 var hb = overlapBuffer[i].GetComponent<HurtBox>();
