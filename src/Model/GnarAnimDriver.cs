@@ -12,7 +12,6 @@ namespace GnarSurvivor.Model
     {
         private GnarRig rig;
         private GnarClipSet clips;
-        private int[] mapScratch; // joint -> bone index in current clip (-1 none)
 
         /// <summary>
         /// cur holds the sampled clip pose, snap holds the output frozen when a new clip began, and
@@ -273,18 +272,17 @@ namespace GnarSurvivor.Model
                     BeginClip(clips.Find(RunName), true, 1f, 0.15f, 0f);
                 else
                 {
-                    GnarClip ac = (rig.isMega ? clips.Find("channel_loop") : clips.Find("knockup_loop"));
-                    if (ac != null) BeginClip(ac, true, 1f, 0.15f, 0f);
+                    GnarClip airClip = rig.isMega ? clips.Find("channel_loop") : clips.Find("knockup_loop");
+                    if (airClip != null) BeginClip(airClip, true, 1f, 0.15f, 0f);
                 }
             }
 
             if (want == "run")
             {
                 // Tie evaluated clip playtime (clip length / speed) to real distance covered.
-                float baseline = runSpeedBaseline;
                 // Example: 13 m/s over a 6.5 baseline gives 2.0, times 1.15 for mini gives 2.3. 3
                 // m/s gives 0.46, which clamps to 0.6.
-                float target = Mathf.Clamp(hSpeed / baseline, 0.6f, 2.2f);
+                float target = Mathf.Clamp(hSpeed / runSpeedBaseline, 0.6f, 2.2f);
                 speed = target * (rig.isMega ? 1f : 1.15f); // mini reads a touch snappier
             }
             else if (want == "idle")

@@ -77,15 +77,15 @@ namespace GnarSurvivor.Model
                 // Unmapped names, or names whose joints are all missing, attach to the upper
                 // spine, falling back to the first joint.
                 if (!host) host = fallback;
-                var go = new GameObject("IDRS_" + kv.Key).transform;
-                go.SetParent(host, false);
+                var anchor = new GameObject("IDRS_" + kv.Key).transform;
+                anchor.SetParent(host, false);
                 // The world rotation is set after parenting, so the anchor matches Commando's
                 // root-relative rest rotation whatever the host bone's orientation.
-                go.rotation = modelRoot.rotation * kv.Value.Rotation;
+                anchor.rotation = modelRoot.rotation * kv.Value.Rotation;
                 // Dividing by the host's lossy scale makes the anchor's world scale equal
                 // Commando's relative scale × heightRatio × Gnar's root scale.
-                go.localScale = Vector3.one * (kv.Value.Scale * heightRatio * modelScaleRef / Mathf.Max(1e-6f, host.lossyScale.x));
-                pairs.Add(new ChildLocator.NameTransformPair { name = kv.Key, transform = go });
+                anchor.localScale = Vector3.one * (kv.Value.Scale * heightRatio * modelScaleRef / Mathf.Max(1e-6f, host.lossyScale.x));
+                pairs.Add(new ChildLocator.NameTransformPair { name = kv.Key, transform = anchor });
             }
             return pairs;
         }

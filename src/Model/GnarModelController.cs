@@ -72,13 +72,13 @@ namespace GnarSurvivor.Model
             // exist until the end of the frame.
             if (mini != null && mini.root) Destroy(mini.root);
             if (mega != null && mega.root) Destroy(mega.root);
-            mini = GnarRig.Build(GnarAssets.GetModel(s.mini.model), s.mini, base.transform, GnarPlugin.MiniUnitScale.Value, false, "Rig_Mini");
-            mega = GnarRig.Build(GnarAssets.GetModel(s.mega.model), s.mega, base.transform, GnarPlugin.MegaUnitScale.Value, true, "Rig_Mega");
+            mini = GnarRig.Build(GnarAssets.GetModel(s.mini.model), s.mini, transform, GnarPlugin.MiniUnitScale.Value, false, "Rig_Mini");
+            mega = GnarRig.Build(GnarAssets.GetModel(s.mega.model), s.mega, transform, GnarPlugin.MegaUnitScale.Value, true, "Rig_Mega");
             foreach (var rig in new[] { mini, mega })
             {
                 rig.root.transform.localRotation = Quaternion.Euler(0f, rig.isMega ? GnarPlugin.MegaYaw.Value : GnarPlugin.MiniYaw.Value, 0f);
                 // The character-select display gets no item anchors.
-                if (!isDisplay) rig.itemAnchors = GnarItemDisplays.Attach(base.transform, rig);
+                if (!isDisplay) rig.itemAnchors = GnarItemDisplays.Attach(transform, rig);
             }
             built = true;
             if (characterModel) body = characterModel.body;
