@@ -82,9 +82,9 @@ namespace GnarSurvivor.Projectiles
 			for (int i = boulder.transform.childCount - 1; i >= 0; i--) Object.DestroyImmediate(boulder.transform.GetChild(i).gameObject);
 			ApplyTorqueOnStart spin = boulder.GetComponent<ApplyTorqueOnStart>();
 			if (spin) Object.DestroyImmediate(spin); // no built-in torque
-			ProjectileSimple bouldPs = boulder.GetComponent<ProjectileSimple>();
-			bouldPs.lifetime = 5f;
-			bouldPs.desiredForwardSpeed = 58f;
+			ProjectileSimple boulderSimple = boulder.GetComponent<ProjectileSimple>();
+			boulderSimple.lifetime = 5f;
+			boulderSimple.desiredForwardSpeed = 58f;
 			ProjectileImpactExplosion expl = boulder.GetComponent<ProjectileImpactExplosion>();
 			expl.blastRadius = 8f;
 			expl.blastDamageCoefficient = 1f;
@@ -111,12 +111,12 @@ namespace GnarSurvivor.Projectiles
 		{
 			GameObject g = new GameObject(name);
 			g.AddComponent<ProjectileGhostController>();
-			GnarProjectileGhost host = g.AddComponent<GnarProjectileGhost>();
-			host.match = match;
-			host.mega = mega;
-			host.scale = scale;
-			host.meshEuler = meshEuler;
-			host.spin = spin;
+			GnarProjectileGhost ghost = g.AddComponent<GnarProjectileGhost>();
+			ghost.match = match;
+			ghost.mega = mega;
+			ghost.scale = scale;
+			ghost.meshEuler = meshEuler;
+			ghost.spin = spin;
 			// The registered clone is returned. The temporary source object is destroyed.
 			GameObject registered = PrefabAPI.InstantiateClone(g, name, false);
 			Object.Destroy(g);
